@@ -1,0 +1,61 @@
+namespace PhotoSelector
+{
+    using System.IO;
+    using System.Windows.Media.Imaging;
+    using Properties;
+
+    public class Photo
+    {
+        public string Source { get; private set; }
+
+        /// <summary>
+        /// Comes from the EXIF orientation tag; any code other than 3, 6 or 8 gives 0.
+        /// </summary>
+        public int Rotation { get; private set; } //0,90,180, 270 degrees clockwise
+
+        public BitmapSource Thumbnail { get; private set; }
+
+        public Photo(string path)
+        {
+            Source = path;
+            BitmapFrame frame = BitmapFrame.Create(new System.Uri(path));
+            // The embedded thumbnail is used when there is one. Otherwise the whole file is
+            // decoded at the configured width.
+            Thumbnail = frame.Thumbnail;
+            if(Thumbnail == null)
+            {
+                using (MemoryStream eachImageMs = new MemoryStream(File.ReadAllBytes(path)))
+                {
+                    var localbitimage = new BitmapImage();
+                    localbitimage.BeginInit();
+                    // OnLoad decodes the image during EndInit, so disposing the stream afterwards
+                    // is allowed.
+                    localbitimage.CacheOption = BitmapCacheOption.OnLoad;
+                    localbitimage.DecodePixelWidth = Settings.Default.ThumbnailWidth;
+                    localbitimage.StreamSource = eachImageMs;
+                    localbitimage.EndInit();
+                    Thumbnail = localbitimage;
+                }
+            }
+
+            Rotation = 0;
+            var metadata = (BitmapMetadata) frame.Metadata;
+            if (metadata != null)
+            {
+                // The orientation id comes from the settings and is not tied to
+                // EXIFextractor.OrientationId.
+                object exifObj = metadata.GetQuery("/app1/ifd/exif:{uint=" + Settings.Default.OrientationId + "}");
+                int exifint;
+                if (exifObj != null && int.TryParse(exifObj.ToString(), out exifint))
+                {
+                    Rotation = EXIFextractor.OrientationPos2Deg(exifint);
+                }
+            }
+        }
+
+        public override string ToString()
+        {
+            return Source;
+        }
+    }
+}
