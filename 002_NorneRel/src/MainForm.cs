@@ -106,6 +106,7 @@ namespace NorneRel
                 this.tabControl.TabPages.Add(this.tabPage2);
             }
 
+            this.tabControl.SelectedIndex = 1;
             this.tabControl.TabPages.Remove(this.tabPage1);
         }
 
@@ -286,6 +287,7 @@ namespace NorneRel
             if (this.appsToClose.Text.Length == 0)
             {
                 this.tabControl.TabPages.Add(this.tabPage3);
+                this.tabControl.SelectedIndex = 1;
                 this.tabControl.TabPages.Remove(this.tabPage2);
 
                 this.downloadBackgroundWorker.RunWorkerAsync();
