@@ -291,10 +291,12 @@ namespace CyvaRia
 
             byte[] bytes = new byte[bufferSize];
             int count = inStream.Read(bytes, 0, bufferSize);
+            int total = 0;
 
             while (count > 0)
             {
                 cs.Write(bytes, 0, count);
+                total += count;
                 count = inStream.Read(bytes, 0, bufferSize);
             }
 
@@ -305,7 +307,7 @@ namespace CyvaRia
 
             File.Delete(temp);
 
-            return count;
+            return total;
         }
 
         /// <summary>
@@ -353,10 +355,12 @@ namespace CyvaRia
 
             byte[] bytes = new byte[bufferSize];
             int count = cs.Read(bytes, 0, bufferSize);
+            int total = 0;
 
             while (count > 0)
             {
                 outStream.Write(bytes, 0, count);
+                total += count;
                 count = cs.Read(bytes, 0, bufferSize);
             }
 
@@ -367,7 +371,7 @@ namespace CyvaRia
 
             File.Delete(temp);
 
-            return count;
+            return total;
         }
 
         /// <summary>

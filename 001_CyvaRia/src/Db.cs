@@ -479,7 +479,7 @@ namespace CyvaRia
             }
 
             // check for empty query (no update fields)
-            if (query[query.Length - 1] == '(')
+            if (query.ToString().EndsWith(" set "))
                 throw new ArgumentException("Required parameters missing");
 
             query.Remove(query.Length - 2, 2); // cut last ', '
