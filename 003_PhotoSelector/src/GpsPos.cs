@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -124,6 +125,22 @@ namespace PhotoSelector
 				default:
 					return false;
 			}
+			return true;
+		}
+
+		/// <summary>
+		/// Reads the position from ExifTool's printed tags (GPS Latitude, GPS Latitude Ref, GPS
+		/// Longitude, GPS Longitude Ref), as EditExif reads them; false when one is missing or bad.
+		/// </summary>
+		public bool TryExtractFromExifDict(Dictionary<string, string> d)
+		{
+			if (!d.ContainsKey("GPS Latitude") || !d.ContainsKey("GPS Latitude Ref") ||
+				!d.ContainsKey("GPS Longitude") || !d.ContainsKey("GPS Longitude Ref") ||
+				!TrySetLatRef(d["GPS Latitude Ref"]) || !TrySetLongRef(d["GPS Longitude Ref"]) ||
+				!DMS.TryParse(d["GPS Latitude"], out var lat) || !DMS.TryParse(d["GPS Longitude"], out var lon))
+				return false;
+			Lat = lat.ToDouble();
+			Long = lon.ToDouble();
 			return true;
 		}
 

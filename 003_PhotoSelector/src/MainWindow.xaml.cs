@@ -26,7 +26,7 @@ using Microsoft.VisualBasic.FileIO;
 using Microsoft.Win32;
 using WpfTools;
 using FileList = PhotoTools.FileList;
-using GpsPos = PhotoTools.GpsPos;
+using GpsPos = PhotoSelector.GpsPos;
 using KnownExtensions = PhotoTools.KnownExtensions;
 using Path = System.IO.Path;
 using PhotoThumbnail = PhotoTools.PhotoThumbnail;
@@ -1173,6 +1173,8 @@ namespace PhotoSelector
 
         #region Main Menu
 
+        private System.Windows.Media.Animation.Storyboard doneHintAnimation => (System.Windows.Media.Animation.Storyboard)doneHint.Resources["doneHintStoryboard"];
+
         private void ShowDoneHint(string txt)
         {
             doneHint.Content = txt;
@@ -1846,18 +1848,20 @@ namespace PhotoSelector
             // Quick view gets its own STA thread with its own dispatcher, so its thumbnail work
             // does not stall this window. Its callbacks are marshalled back with Dispatcher.Invoke
             // because they touch this window's controls.
+            // The tree and this window's events are read here: the new thread may not touch them.
+            string dir = directories.SelectedPath;
             var thrd = new Thread(() =>
             {
-                var nwin = new QuickView(directories.SelectedPath);
+                var nwin = new QuickView(dir);
                 // Shutting down its dispatcher ends Dispatcher.Run below and lets the thread exit.
                 // Closing the main window does the same.
                 nwin.Closed += (sender2, e2) => nwin.Dispatcher.InvokeShutdown();
                 nwin.OnJumpTo += s => Dispatcher.Invoke(new QuickView.JumpTo(p => { ImagePath = p; Activate(); }), s);
                 nwin.OnDetailView += p => Dispatcher.Invoke(new QuickView.DetailView(photo => { OpenDetailView(photo.Rotation, photo.Source); }), p);
-                Closing += (sender2, e2) => nwin.Dispatcher.InvokeShutdown();
                 nwin.Show();
                 Dispatcher.Run();
             });
+            Closing += (sender2, e2) => Dispatcher.FromThread(thrd)?.InvokeShutdown();
             thrd.SetApartmentState(ApartmentState.STA);
             thrd.Start();
         }
@@ -1965,17 +1969,18 @@ namespace PhotoSelector
                 Exif.SetExifInto(ImagePath, "Rating", rating.ToString(), true);
                 exif.ItemsSource = ImageStruct.BuildExifData(ImagePath, tagOpt);
 
-                // add to database
+                // add to database; ImagePath reads the tree, which the task's thread may not touch
+                string path = ImagePath;
                 Task.Run(() =>
                 {
-                    if (dbOps.SetRating(ImagePath, rating))
+                    if (dbOps.SetRating(path, rating))
                     {
                         var ch = new ChangeNotificationSender();
-                        ch.Send(ImagePath);
+                        ch.Send(path);
                     }
                     else
                     {
-                        Alerts.Log("Can not set rating for " + ImagePath);
+                        Alerts.Log("Can not set rating for " + path);
                     }
                 });
             }

@@ -1,11 +1,17 @@
-namespace PhotoSelector
+namespace PhotoTools
 {
     using System.IO;
     using System.Windows.Media.Imaging;
-    using Properties;
+    using PhotoSelector;
+    using PhotoSelector.Properties;
 
-    public class Photo
+    public class PhotoThumbnail
     {
+        /// <summary>
+        /// The width a thumbnail is decoded at when the file has no embedded one.
+        /// </summary>
+        public static int ThumbnailWidth = 160;
+
         public string Source { get; private set; }
 
         /// <summary>
@@ -15,7 +21,7 @@ namespace PhotoSelector
 
         public BitmapSource Thumbnail { get; private set; }
 
-        public Photo(string path)
+        public PhotoThumbnail(string path)
         {
             Source = path;
             BitmapFrame frame = BitmapFrame.Create(new System.Uri(path));
@@ -31,7 +37,7 @@ namespace PhotoSelector
                     // OnLoad decodes the image during EndInit, so disposing the stream afterwards
                     // is allowed.
                     localbitimage.CacheOption = BitmapCacheOption.OnLoad;
-                    localbitimage.DecodePixelWidth = Settings.Default.ThumbnailWidth;
+                    localbitimage.DecodePixelWidth = ThumbnailWidth;
                     localbitimage.StreamSource = eachImageMs;
                     localbitimage.EndInit();
                     Thumbnail = localbitimage;

@@ -84,18 +84,18 @@ namespace PhotoSelector
             }
             // With negative input the divisor can be negative, which flips the signs of both
             // parts.
-            int e = euclid(a, b);
+            int e = GCD(a, b);
             a = a/e;
             b = b/e;
         }
 
-        private static int euclid(int a, int b)
+        public static int GCD(int a, int b)
         {
             if (b == 0)
             {
                 return a;
             }
-            return euclid(b, a%b);
+            return GCD(b, a%b);
         }
     }
 }
