@@ -47,6 +47,9 @@ namespace FilesystemTree
 		/// </summary>
 		public string IgnoreChangeOf { get; set; }
 
+		// Kept apart from the tree so that other threads (quick view, the rating task) may read it.
+		private string selectedPath;
+
 		public FilesystemTreeView()
 		{
 			InitializeComponent();
@@ -73,7 +76,7 @@ namespace FilesystemTree
 		/// </summary>
 		public string SelectedPath
 		{
-			get { return ((tree.SelectedItem as TreeViewItem)?.Tag as FileSystemInfo)?.FullName; }
+			get { return selectedPath; }
 			set
 			{
 				if (string.IsNullOrEmpty(value))
@@ -196,6 +199,7 @@ namespace FilesystemTree
 
 		private void tree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
 		{
+			selectedPath = ((tree.SelectedItem as TreeViewItem)?.Tag as FileSystemInfo)?.FullName;
 			Watch();
 			OnSelectedItemChanged?.Invoke();
 		}

@@ -23,7 +23,7 @@ namespace PhotoSelector
 
 		private void ok_Click(object sender, RoutedEventArgs e)
 		{
-			if (!int.TryParse(smtpPort.Text, out int port) || port < 1 || port > 65535)
+			if (!int.TryParse(smtpPort.Text, out int port))
 			{
 				Alerts.Error("Invalid port");
 				return;

@@ -1848,11 +1848,10 @@ namespace PhotoSelector
             // Quick view gets its own STA thread with its own dispatcher, so its thumbnail work
             // does not stall this window. Its callbacks are marshalled back with Dispatcher.Invoke
             // because they touch this window's controls.
-            // The tree and this window's events are read here: the new thread may not touch them.
-            string dir = directories.SelectedPath;
+            // This window's events are reached from here: the new thread may not touch them.
             var thrd = new Thread(() =>
             {
-                var nwin = new QuickView(dir);
+                var nwin = new QuickView(directories.SelectedPath);
                 // Shutting down its dispatcher ends Dispatcher.Run below and lets the thread exit.
                 // Closing the main window does the same.
                 nwin.Closed += (sender2, e2) => nwin.Dispatcher.InvokeShutdown();
@@ -1969,18 +1968,17 @@ namespace PhotoSelector
                 Exif.SetExifInto(ImagePath, "Rating", rating.ToString(), true);
                 exif.ItemsSource = ImageStruct.BuildExifData(ImagePath, tagOpt);
 
-                // add to database; ImagePath reads the tree, which the task's thread may not touch
-                string path = ImagePath;
+                // add to database
                 Task.Run(() =>
                 {
-                    if (dbOps.SetRating(path, rating))
+                    if (dbOps.SetRating(ImagePath, rating))
                     {
                         var ch = new ChangeNotificationSender();
-                        ch.Send(path);
+                        ch.Send(ImagePath);
                     }
                     else
                     {
-                        Alerts.Log("Can not set rating for " + path);
+                        Alerts.Log("Can not set rating for " + ImagePath);
                     }
                 });
             }

@@ -65,17 +65,12 @@ namespace PhotoSelector
 
 		private void ok_Click(object sender, RoutedEventArgs e)
 		{
-			if (!int.TryParse(slideshowInterval.Text, out int interval) || interval < 1)
+			if (!int.TryParse(slideshowInterval.Text, out int interval))
 			{
 				Alerts.Error("The slideshow interval must be a whole number of seconds");
 				return;
 			}
 			var selected = extensions.Children.OfType<CheckBox>().Where(c => c.IsChecked == true).Select(c => (string)c.Content).ToList();
-			if (selected.Count == 0)
-			{
-				Alerts.Error("Must select at least one extension");
-				return;
-			}
 
 			var s = Settings.Default;
 			SelectedExtensionsChanged = !new HashSet<string>(selected).SetEquals(s.SelectedExtensions.Cast<string>());

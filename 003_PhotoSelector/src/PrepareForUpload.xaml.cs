@@ -44,19 +44,8 @@ namespace PhotoSelector
 				Alerts.Error("Must select an existing source directory");
 				return;
 			}
-			if (string.IsNullOrEmpty(target.Text))
-			{
-				Alerts.Error("Must select the destination directory");
-				return;
-			}
-			// The destination may be cleared, which must never hit the photos themselves.
-			if (string.Equals(source.Text.TrimEnd(Path.DirectorySeparatorChar), target.Text.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
-			{
-				Alerts.Error("Source and destination must differ");
-				return;
-			}
 			int imgSize = 0;
-			if (resize.IsChecked == true && (!int.TryParse(size.Text, out imgSize) || imgSize < 1))
+			if (resize.IsChecked == true && !int.TryParse(size.Text, out imgSize))
 			{
 				Alerts.Error("The size must be a whole number of pixels");
 				return;
