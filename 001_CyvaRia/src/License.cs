@@ -324,13 +324,13 @@ namespace CyvaRia
 			{
 				try
 				{
-					regKeyS.DeleteSubKeyTree(path);
+					regKeyS.DeleteSubKeyTree(path, false);
 				}
 				catch (System.Security.SecurityException)
 				{
 					// we are not administrator... work on user registry only
 				}
-				regKeyU.DeleteSubKeyTree(path);
+				regKeyU.DeleteSubKeyTree(path, false);
 				return true;
 			}
 			catch (Exception e)

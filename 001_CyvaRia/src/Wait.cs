@@ -24,6 +24,7 @@ namespace CyvaRia
 		public bool TopMost = false;
 
 		private bool started = false;
+		private volatile bool shown = false;
 
 
 		public event CancelRequest CancelRequestEvent {
@@ -71,6 +72,9 @@ namespace CyvaRia
 				};
 			}
 
+			// Mono gives the form a handle before it knows the form's thread, so the caller waits
+			// for Shown before it calls into the form.
+			waitForm.Shown += (sender, e) => shown = true;
 			// ShowDialog runs the message loop of this thread until Unload closes the form.
 			waitForm.ShowDialog ();
 			waitForm.Dispose ();
@@ -78,13 +82,13 @@ namespace CyvaRia
 
 
 		/// <summary>
-		/// Polls every 50 ms up to 200 times, about 10 s, first for the form object and then for it
-		/// to become focusable.
+		/// Polls every 50 ms up to 200 times, about 10 s, first for the form to be shown and then for
+		/// it to become focusable.
 		/// </summary>
 		private bool IsLoaded ()
 		{
 			int cnt = 0;
-			while (waitForm == null) {
+			while (waitForm == null || !shown) {
 				// Wait for form to load
 				Thread.Sleep (50);
 				if (++cnt > 200) {
@@ -140,6 +144,7 @@ namespace CyvaRia
 			}
 			try {
 				Thread th = new Thread (Show);
+				shown = false;
 				th.Start ();
 				// started is set only once the thread has started, so a failed start leaves Step
 				// returning -1.

@@ -1,0 +1,41 @@
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using CyvaRia;
+using Xunit;
+
+namespace Tests.CyvaRia
+{
+    // Run inside xvfb-run
+    public class FormsTests
+    {
+        [Fact]
+        public void WaitDialogStepsFromTheCallersThread()
+        {
+            var wait = new Wait(10, false);
+            Assert.Equal(-1, wait.Step());
+            wait.Start();
+            Assert.Equal(1, wait.Step());
+            wait++;
+            Assert.Equal(3, wait.Step());
+            wait.Stop();
+            Assert.Equal(-1, wait.Step());
+        }
+
+        [Fact]
+        public void AboutBoxShowsTheLogoAndVersion()
+        {
+            using (var about = new AboutBox())
+            {
+                about.Show();
+                Application.DoEvents();
+                Assert.Equal(new Size(300, 64), about.Logo.Size);
+                Assert.Contains(about.Controls.Cast<Control>(), c => c.Text == Misc.AppAboutTxt);
+                Assert.Equal("http://brivovo.example", about.Url);
+                about.Url = null;
+                Assert.Equal("", about.Url);
+                about.Close();
+            }
+        }
+    }
+}
