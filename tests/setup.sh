@@ -4,7 +4,7 @@ set -e
 apt-get update -qq
 DEBIAN_FRONTEND=noninteractive apt-get install -y -qq \
     mono-devel libgdiplus xvfb xauth postgresql unixodbc odbc-postgresql \
-    libimage-exiftool-perl imagemagick python3 > /dev/null
+    libimage-exiftool-perl python3 > /dev/null
 pg_ctlcluster 15 main start || true
 su postgres -c "psql -tAc \"select 1 from pg_roles where rolname='cyvaria'\"" | grep -q 1 ||
     su postgres -c "psql -c \"create user cyvaria password 'cyvaria'\""
