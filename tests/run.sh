@@ -3,7 +3,9 @@
 cd "$(dirname "$0")/.."
 set -o pipefail
 dotnet build All.sln -v q -nologo -clp:ErrorsOnly || exit 1
-runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48)/xunit.console.exe
+# The runner is the entry program: beside the tests, its folder holds Exif/ as PhotoSelector's does
+cp ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/* tests/bin/Debug/net48/ || exit 1
+runner=tests/bin/Debug/net48/xunit.console.exe
 export MONO_IOMAP=all
 xvfb-run -a mono "$runner" tests/bin/Debug/net48/Tests.dll -noshadow -parallel none | tee /tmp/xunit.out
 rc=$?

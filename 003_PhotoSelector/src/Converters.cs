@@ -19,9 +19,9 @@ namespace PhotoSelector
 		public object ConvertBack(object value, Type targetType, object parameter,
 			CultureInfo culture)
 		{
-			// Unchecking a radio button maps to None; checking returns the parameter as the
-			// selected value.
-			if (value == null || value.Equals(false)) return InitialDirectoryEnum.None;
+			// Unchecking a radio button writes nothing, so the button checked instead keeps its
+			// value; checking returns the parameter as the selected value.
+			if (value == null || value.Equals(false)) return Binding.DoNothing;
 			return parameter;
 		}
 	}

@@ -650,8 +650,8 @@ namespace PhotoSelector
         /// </summary>
         public static int RotateByExif(string path, int direction)
         {
-            // An orientation not found in the array, and a zero direction, both lead to 1 being
-            // written.
+            // A missing tag (0) counts as 1. An orientation not found in the array, and a zero
+            // direction, both lead to 1 being written.
             int orientation = 1;
             var tmp = string.Format("{0}{1}{2}", Path.GetTempPath(), Path.DirectorySeparatorChar, Path.GetRandomFileName());
             using (var bmp = new Bitmap(path))
@@ -660,7 +660,7 @@ namespace PhotoSelector
 
                 for (int i = 0; i < OrientationPositions.Length; i++)
                 {
-                    if (exif.Orientation != OrientationPositions[i]) continue;
+                    if ((exif.Orientation == 0 ? 1 : exif.Orientation) != OrientationPositions[i]) continue;
                     if (direction > 0)
                     {
                         orientation = OrientationPositions[(i + 1) % OrientationPositions.Length];

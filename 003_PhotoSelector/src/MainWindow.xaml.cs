@@ -16,6 +16,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Markup;
 using System.Windows.Media;
+using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Media3D;
 using System.Windows.Shapes;
@@ -665,6 +666,15 @@ namespace PhotoSelector
             return true;
         }
 
+        /// <summary>
+        /// TargetDir.Text ends in a separator and the folder names compared with it don't; case is
+        /// ignored, as in the ImagePath setter.
+        /// </summary>
+        private bool IsTargetDir(string directory)
+        {
+            return string.Equals(TargetDir.Text.TrimEnd(Path.DirectorySeparatorChar), directory?.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase);
+        }
+
         private void copy_Click(object sender, RoutedEventArgs e)
         {
             if (!CheckTargetDir())
@@ -674,7 +684,7 @@ namespace PhotoSelector
 
             if (virtualFolder)
             {
-                if (TargetDir.Text == Path.GetDirectoryName(ImagePath))
+                if (IsTargetDir(Path.GetDirectoryName(ImagePath)))
                 {
                     Alerts.Error("Can not copy in the same Directory");
                     return;
@@ -682,7 +692,7 @@ namespace PhotoSelector
             }
             else
             {
-                if (TargetDir.Text == directories.SelectedPath)
+                if (IsTargetDir(directories.SelectedPath))
                 {
                     Alerts.Error("Can not copy in the same Directory");
                     return;
@@ -720,7 +730,7 @@ namespace PhotoSelector
                 return;
             }
 
-            if (TargetDir.Text == directories.SelectedPath)
+            if (IsTargetDir(Path.GetDirectoryName(ImagePath)))
             {
                 Alerts.Error("Can not move in the same Directory");
                 return;
@@ -1173,7 +1183,8 @@ namespace PhotoSelector
 
         #region Main Menu
 
-        private System.Windows.Media.Animation.Storyboard doneHintAnimation => (System.Windows.Media.Animation.Storyboard)doneHint.Resources["doneHintStoryboard"];
+        private Storyboard doneHintAnimation =>
+            (Storyboard)doneHint.Resources["doneHintStoryboard"];
 
         private void ShowDoneHint(string txt)
         {

@@ -25,7 +25,6 @@ namespace PhotoSelector
         private void Update()
         {
             System.Windows.Forms.Application.EnableVisualStyles();
-            System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
             this.Clear();
             try
             {

@@ -39,35 +39,38 @@ namespace PhotoSelector
         }
 
         /// <summary>
-        /// Copies file into targetDir; when longSize is above 0 the copy is scaled so that its
-        /// long side is longSize pixels.
+        /// Copies file into targetDir; when longSize is above 0 and the picture's long side is
+        /// longer, the copy is scaled so that its long side is longSize pixels.
         /// </summary>
         public static void PutInTargetDir(string targetDir, string file, int longSize)
         {
             string dest = Path.Combine(targetDir, Path.GetFileName(file));
-            if (longSize <= 0)
+            if (longSize > 0)
             {
-                File.Copy(file, dest, true);
-                return;
-            }
-            using (var src = new Bitmap(file))
-            {
-                double scale = (double)longSize / Math.Max(src.Width, src.Height);
-                using (var dst = new Bitmap(Math.Max(1, (int)Math.Round(src.Width * scale)), Math.Max(1, (int)Math.Round(src.Height * scale))))
+                using (var src = new Bitmap(file))
                 {
-                    using (var g = Graphics.FromImage(dst))
+                    double scale = (double)longSize / Math.Max(src.Width, src.Height);
+                    if (scale < 1)
                     {
-                        g.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                        g.DrawImage(src, 0, 0, dst.Width, dst.Height);
+                        using (var dst = new Bitmap(Math.Max(1, (int)Math.Round(src.Width * scale)), Math.Max(1, (int)Math.Round(src.Height * scale))))
+                        {
+                            using (var g = Graphics.FromImage(dst))
+                            {
+                                g.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                                g.DrawImage(src, 0, 0, dst.Width, dst.Height);
+                            }
+                            // The tags (orientation among them) go with the copy.
+                            foreach (var item in src.PropertyItems)
+                            {
+                                dst.SetPropertyItem(item);
+                            }
+                            dst.Save(dest, src.RawFormat);
+                        }
+                        return;
                     }
-                    // The tags (orientation among them) go with the copy.
-                    foreach (var item in src.PropertyItems)
-                    {
-                        dst.SetPropertyItem(item);
-                    }
-                    dst.Save(dest, src.RawFormat);
                 }
             }
+            File.Copy(file, dest, true);
         }
     }
 }

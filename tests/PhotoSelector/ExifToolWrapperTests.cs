@@ -34,6 +34,21 @@ namespace Tests.PhotoSelector
         }
 
         [Fact]
+        public void RotatesAPictureWithoutOrientationFromNormal()
+        {
+            foreach (var (clockwise, orientation) in new[] { (true, 6), (false, 8) })
+            {
+                using (var bmp = new Bitmap(64, 48))
+                {
+                    bmp.Save(jpg, ImageFormat.Jpeg);
+                }
+                // Some tag, as a camera writes: a picture without any can't take one
+                Assert.True(exif.SetExifInto(jpg, "Artist", "Someone", true));
+                Assert.Equal(orientation, PhotoOps.RotateByExif(jpg, clockwise));
+            }
+        }
+
+        [Fact]
         public void WritesAndReadsTagsAsTheProgramUsesThem()
         {
             // the tags as the rating and EditExif write them

@@ -84,7 +84,8 @@ namespace Tests.PhotoSelector
                 Assert.Equal(new Size(32, 24), copy.Size);
                 Assert.Equal(ImageFormat.Jpeg, copy.RawFormat);
             }
-            PhotoOps.PutInTargetDir(target, src, 0);
+            // Not enlarged: a picture within the size is copied unchanged
+            PhotoOps.PutInTargetDir(target, src, 100);
             Assert.Equal(File.ReadAllBytes(src), File.ReadAllBytes(Path.Combine(target, "photo.jpg")));
         }
 
