@@ -1,2 +1,2 @@
-# name = queries separated by ';', {key} is replaced by a value
-count = select count(*) from example_people where name = '{name}'
+# name = queries separated by ';', ? takes a value passed to ExecuteScalar
+count = select count(*) from example_people where name = ?

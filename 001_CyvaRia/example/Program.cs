@@ -47,7 +47,7 @@ namespace CyvaRiaExample
                 db.ExecuteNonQuery(people.Insert(new Hashtable { { "id", 1 }, { "name", "O'Neil" } }));
                 var sql = new SqlBuilder();
                 sql.LoadText();
-                Console.WriteLine($"Database: {db.ExecuteScalar(sql["count", "name", "O'Neil"])} row(s) named O'Neil, " +
+                Console.WriteLine($"Database: {db.ExecuteScalar(sql["count"], "O'Neil")} row(s) named O'Neil, " +
                     $"id 1 is {db.ExecuteScalar("select name from example_people where id = ?", 1)}");
                 db.Disconnect();
             }

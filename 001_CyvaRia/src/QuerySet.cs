@@ -35,7 +35,7 @@ public class Query
 
         for (int i = 0; i < map.Count; i++)
         {
-            this.query = Regex.Replace(this.query, @"(?!{)" + map[i] + @"(?=})",
+            this.query = Regex.Replace(this.query, @"(?<={)" + map[i] + @"(?=})",
                 i.ToString());
         }
     }
@@ -144,7 +144,7 @@ public class QuerySet
         queries = new Query[rawQueries.Length];
         for (int i = 0; i < rawQueries.Length; i++)
         {
-            queries[i] = new Query(rawQueries[i]);
+            queries[i] = new Query(rawQueries[i].Trim());
         }
     }
 

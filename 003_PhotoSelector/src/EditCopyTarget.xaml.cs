@@ -38,31 +38,6 @@ namespace PhotoSelector
 				dirs.Items.RemoveAt(dirs.SelectedIndex);
 		}
 
-		private void up_Click(object sender, RoutedEventArgs e)
-		{
-			Move(-1);
-		}
-
-		private void down_Click(object sender, RoutedEventArgs e)
-		{
-			Move(1);
-		}
-
-		/// <summary>
-		/// Moves the selected entry by step places and keeps it selected; nothing moves past
-		/// either end.
-		/// </summary>
-		private void Move(int step)
-		{
-			int idx = dirs.SelectedIndex;
-			if (idx < 0 || idx + step < 0 || idx + step >= dirs.Items.Count)
-				return;
-			var item = dirs.Items[idx];
-			dirs.Items.RemoveAt(idx);
-			dirs.Items.Insert(idx + step, item);
-			dirs.SelectedIndex = idx + step;
-		}
-
 		private void ok_Click(object sender, RoutedEventArgs e)
 		{
 			var list = new StringCollection();

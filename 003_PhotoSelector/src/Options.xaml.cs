@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using CyvaRia;
 using PhotoSelector.Properties;
 using PhotoTools;
 
@@ -43,7 +42,6 @@ namespace PhotoSelector
 			useDecodePixelWidth.IsChecked = s.UseDecodePixelWidth;
 			useDefaultJpgEditor.IsChecked = s.UseDefaultJpgEditor;
 			jpgEditorPath.Text = s.JpgEditorPath;
-			slideshowInterval.Text = s.SlideshowInterval.ToString();
 			DataContext = this;
 		}
 
@@ -65,11 +63,6 @@ namespace PhotoSelector
 
 		private void ok_Click(object sender, RoutedEventArgs e)
 		{
-			if (!int.TryParse(slideshowInterval.Text, out int interval))
-			{
-				Alerts.Error("The slideshow interval must be a whole number of seconds");
-				return;
-			}
 			var selected = extensions.Children.OfType<CheckBox>().Where(c => c.IsChecked == true).Select(c => (string)c.Content).ToList();
 
 			var s = Settings.Default;
@@ -90,7 +83,6 @@ namespace PhotoSelector
 			s.UseDecodePixelWidth = useDecodePixelWidth.IsChecked == true;
 			s.UseDefaultJpgEditor = useDefaultJpgEditor.IsChecked == true;
 			s.JpgEditorPath = jpgEditorPath.Text;
-			s.SlideshowInterval = interval;
 			s.Save();
 			DialogResult = true;
 		}

@@ -20,7 +20,8 @@ namespace PhotoSelector
 		public RatingControl()
 		{
 			InitializeComponent();
-			for (int i = 1; i <= 5; i++) {
+			for (int i = 1; i <= 5; i++)
+			{
 				int value = i;
 				var star = new TextBlock { Text = "☆", FontSize = 18, Cursor = Cursors.Hand, Padding = new System.Windows.Thickness(1, 0, 1, 0) };
 				star.MouseLeftButtonUp += (s, e) => RatingValue = RatingValue == value ? 0 : value;

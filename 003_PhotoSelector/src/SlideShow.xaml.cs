@@ -46,8 +46,12 @@ namespace PhotoSelector
 				throw new Exception("No images in " + dir);
 			if (file != null)
 				idx = Math.Max(files.FindIndex(f => string.Equals(f, file, StringComparison.OrdinalIgnoreCase)), 0);
-			timer.Interval = TimeSpan.FromSeconds(Settings.Default.SlideshowInterval);
-			timer.Tick += (s, e) => Step(1);
+			timer.Interval = TimeSpan.FromSeconds(5);
+			timer.Tick += (s, e) =>
+			{
+				idx = (idx + 1) % files.Count;
+				ShowImage();
+			};
 		}
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -55,21 +59,6 @@ namespace PhotoSelector
 			ShowImage();
 			Running = true;
 			timer.Start();
-		}
-
-		/// <summary>
-		/// Moves by step images, wrapping at both ends; a running timer starts again so the new
-		/// image gets the whole interval.
-		/// </summary>
-		private void Step(int step)
-		{
-			idx = (idx + step + files.Count) % files.Count;
-			ShowImage();
-			if (Running)
-			{
-				timer.Stop();
-				timer.Start();
-			}
 		}
 
 		private void ShowImage()
@@ -92,12 +81,6 @@ namespace PhotoSelector
 				case Key.Space:
 					Running = !Running;
 					timer.IsEnabled = Running;
-					break;
-				case Key.Left:
-					Step(-1);
-					break;
-				case Key.Right:
-					Step(1);
 					break;
 				case Key.Escape:
 					Close();

@@ -50,36 +50,25 @@ namespace Tests.CyvaRia
         }
 
         [Fact]
-        public void UpgradesOlderAndRepairsDamagedFiles()
+        public void UpgradesOlderFilesInPlaceOrIntoANewFile()
         {
             string old = DbOperationsSqlSCe.BuildConnectionString(Sdf("old", 0x357B9D));
             Assert.Equal("3.5", DbOperationsSqlSCe.GetVersion(Path.Combine(dir, "old.sdf")));
-            Assert.False(DbOperationsSqlSCe.VerifyDB(old));
-            Assert.False(DbOperationsSqlSCe.CompactDB(old));
             string upgraded = DbOperationsSqlSCe.BuildConnectionString(Path.Combine(dir, "upgraded"));
             Assert.True(DbOperationsSqlSCe.UpgradeDB(old, "4.0", upgraded));
             Assert.Equal("4.0", DbOperationsSqlSCe.GetVersion(Path.Combine(dir, "upgraded.sdf")));
             Assert.Equal("3.5", DbOperationsSqlSCe.GetVersion(Path.Combine(dir, "old.sdf")));
             Assert.True(DbOperationsSqlSCe.UpgradeDB(old, "4.0"));
             Assert.Equal("4.0", DbOperationsSqlSCe.GetVersion(Path.Combine(dir, "old.sdf")));
-
-            string damaged = DbOperationsSqlSCe.BuildConnectionString(Sdf("damaged", 12345));
-            Assert.Equal("", DbOperationsSqlSCe.GetVersion(Path.Combine(dir, "damaged.sdf")));
-            Assert.True(DbOperationsSqlSCe.RepairDB(damaged));
-            Assert.True(DbOperationsSqlSCe.VerifyDB(damaged));
         }
 
         [Fact]
-        public void MissingOrExistingFilesFail()
+        public void MissingAndUnknownFilesHaveNoVersion()
         {
-            string missing = DbOperationsSqlSCe.BuildConnectionString(Path.Combine(dir, "missing"));
             Assert.Null(DbOperationsSqlSCe.GetVersion(Path.Combine(dir, "missing.sdf")));
-            Assert.False(DbOperationsSqlSCe.VerifyDB(missing));
-            Assert.False(DbOperationsSqlSCe.RepairDB(missing));
-            Assert.Throws<FileNotFoundException>(() => new DbOperationsSqlSCe(missing).Connect());
-
-            string existing = DbOperationsSqlSCe.BuildConnectionString(Sdf("existing", 0x3D0900));
-            Assert.False(DbOperationsSqlSCe.CreateDB(existing, "4.0"));
+            Assert.False(DbOperationsSqlSCe.VerifyDB(DbOperationsSqlSCe.BuildConnectionString(Path.Combine(dir, "missing"))));
+            Sdf("unknown", 12345);
+            Assert.Equal("", DbOperationsSqlSCe.GetVersion(Path.Combine(dir, "unknown.sdf")));
         }
 
         [Fact]

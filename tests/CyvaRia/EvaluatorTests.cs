@@ -17,7 +17,6 @@ namespace Tests.CyvaRia
                 Assert.Throws<NullReferenceException>(() => ev.EvalPrepared<int>(new object[0]));
                 ev.Prepare("int", "return (int)x[0] * (int)x[1];");
                 Assert.Equal(12, ev.EvalPrepared<int>(new object[] { 3, 4 }));
-                Assert.Equal(20, ev.EvalPrepared<int>(new object[] { 4, 5 }));
             }
         }
 

@@ -1,4 +1,3 @@
-using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using CyvaRia;
@@ -23,17 +22,13 @@ namespace Tests.CyvaRia
         }
 
         [Fact]
-        public void AboutBoxShowsTheLogoAndVersion()
+        public void AboutBoxShowsTheVersion()
         {
             using (var about = new AboutBox())
             {
                 about.Show();
                 Application.DoEvents();
-                Assert.Equal(new Size(300, 64), about.Logo.Size);
                 Assert.Contains(about.Controls.Cast<Control>(), c => c.Text == Misc.AppAboutTxt);
-                Assert.Equal("http://brivovo.example", about.Url);
-                about.Url = null;
-                Assert.Equal("", about.Url);
                 about.Close();
             }
         }

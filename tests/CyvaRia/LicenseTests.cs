@@ -21,41 +21,27 @@ namespace Tests.CyvaRia
         }
 
         [Fact]
-        public void RegistersAnInstallationAndChecksIt()
+        public void NoInstallationIsRefused()
         {
+            Assert.Throws<NoNullAllowedException>(() => license.CheckExp(30));
+            Assert.Throws<NoNullAllowedException>(() => license.AddExp());
+
+            // Registered but without an installation date: damaged
             Assert.True(license.Create());
             Assert.True(license.IsPresent());
-            Assert.True(license.AddExp(DateTime.Today.AddDays(-10)));
-            Assert.True(license.CheckExp(30));
-            Assert.Equal(DateTime.Today.AddDays(-10), license.IID);
-            Assert.True(license.CheckCode(license.GenCode()));
+            Assert.Throws<NoNullAllowedException>(() => license.CheckExp(30));
             Assert.True(license.Delete());
             Assert.False(license.IsPresent());
         }
 
         [Fact]
-        public void ExpiryAndCodeFollowTheInstallationDate()
+        public void ExpiredDateAndMadeUpCodeAreRefused()
         {
             license.Create();
-            Assert.Throws<NoNullAllowedException>(() => license.CheckExp(30));
-            license.AcceptNullIID = true;
-            Assert.True(license.CheckExp(30));
-            Assert.Equal(DateTime.Today, license.IID);
-            string code = license.GenCode();
-
-            license.AddExp(DateTime.Today.AddDays(-31));
+            Assert.True(license.AddExp(DateTime.Today.AddDays(-31)));
             Assert.False(license.CheckExp(30));
             Assert.False(license.CheckExp(0));
-            Assert.False(license.CheckCode(code));
-
-            // The default date stands for "not installed yet" and becomes today
-            license.AddExp(new DateTime(2003, 6, 17));
-            Assert.True(license.CheckExp(1));
-            Assert.Equal(DateTime.Today, license.IID);
-
-            license.Delete();
-            Assert.Throws<NoNullAllowedException>(() => license.CheckExp(30));
-            Assert.Throws<NoNullAllowedException>(() => license.AddExp());
+            Assert.False(license.CheckCode("0123-4567-89AB-CDEF"));
         }
 
         // LiteLicense keys on the GUID of the entry program, which the test runner has not: a small

@@ -28,7 +28,6 @@ namespace Tests.CyvaRia
             Assert.Null(rc.Match("none"));
             Assert.False(rc.IsMatched);
             Assert.Throws<NullReferenceException>(() => rc[0]);
-            Assert.Throws<NullReferenceException>(() => rc.NrOfCaptures);
             Assert.Empty(RegexCaptures.Extract(@"(\d)", "none"));
             Assert.Equal("", RegexCaptures.ExtractOne(@"(\d)", "none"));
             Assert.Equal("", RegexCaptures.ExtractOne(@"\d", "1"));

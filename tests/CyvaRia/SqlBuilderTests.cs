@@ -65,6 +65,21 @@ namespace Tests.CyvaRia
         }
 
         [Fact]
+        public void AKeyEndingAnotherKeyIsReplacedOnlyInItsOwnPlace()
+        {
+            Assert.Equal("select * from t where id = 1 and pid = 2",
+                new Query("select * from t where id = {id} and pid = {pid}").ToString(SqlBuilder.BuildHashtable("id", "1", "pid", "2")));
+        }
+
+        [Fact]
+        public void SplitQueriesAreTrimmedSoInsertsGetNoFilter()
+        {
+            var set = new QuerySet("select * from t; insert into t (a) values ('{v}')");
+            Assert.Equal("insert into t (a) values ('v')",
+                set.GetQueries(SqlBuilder.BuildHashtable("v", "v"), SqlBuilder.BuildHashtable("f", "1"))[1]);
+        }
+
+        [Fact]
         public void RefusesMissingParametersAndBadLines()
         {
             var sql = LoadSample();

@@ -24,7 +24,7 @@ namespace Tests.NorneRel
             this.server = server;
             settings["CheckUrl"] = server.Url + "cgi-bin/index.cgi?name=";
             settings["DownloadUrl"] = server.Url;
-            settings["ApplicationPath"] = "TotalReminder";
+            settings["ApplicationPath"] = settings.Properties["ApplicationPath"].DefaultValue;
         }
 
         private static object Get(object o, string name)
@@ -90,7 +90,7 @@ namespace Tests.NorneRel
             Assert.Equal((0, 2), main(new[] { "/f", same }));
 
             Assert.Equal((2, 1), main(new string[0]));
-            Assert.Equal(Path.Combine(Application.StartupPath, "TotalReminder.exe"), Get(Program, "TargetApp"));
+            Assert.Equal(Path.Combine(Application.StartupPath, settings["ApplicationPath"] + ".exe"), Get(Program, "TargetApp"));
             Assert.Equal((2, 1), main(new[] { "/s", "Missing" }));
             Assert.Equal(Path.Combine(Application.StartupPath, "Missing.exe"), Get(Program, "TargetApp"));
 

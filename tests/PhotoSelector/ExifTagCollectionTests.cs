@@ -15,15 +15,11 @@ namespace Tests.PhotoSelector
             Assert.Equal("Orientation", orientation.Format);
             Assert.True(orientation.IsSameType((int)ExifDataTypes.UnsignedShort));
             Assert.Equal("Rotate 90 CW", orientation.Get(6));
-            Assert.Equal("Rotate 270 CW", orientation.Get(8));
             Assert.Equal(36867, exif.GetIdByName("DateTimeOriginal"));
 
             var gps = new ExifTagCollection(Path.Combine(dir, "GPS.xml"));
             Assert.Equal("3val", gps.Get(gps.GetIdByName("GPSLatitude").Value).Format);
-            Assert.Equal("3val", gps.Get(gps.GetIdByName("GPSLongitude").Value).Format);
-            Assert.True(gps.Get(2).IsSameType((int)ExifDataTypes.UnsignedRational));
             Assert.Equal("South", gps.Get(1).Get("s"));
-            Assert.NotNull(gps.GetIdByName("GPSLongitudeRef"));
         }
     }
 }

@@ -745,24 +745,6 @@ namespace PhotoSelector.Properties
         }
 
         /// <summary>
-        /// Gets or sets the SlideshowInterval setting.
-        /// </summary>
-        [UserScopedSettingAttribute]
-        [DebuggerNonUserCode]
-        [DefaultSettingValueAttribute("5")]
-        public int SlideshowInterval
-        {
-            get
-            {
-                return ((int)(this["SlideshowInterval"]));
-            }
-            set
-            {
-                this["SlideshowInterval"] = value;
-            }
-        }
-
-        /// <summary>
         /// Gets or sets the UseDefaultJpgEditor setting.
         /// </summary>
         [UserScopedSettingAttribute]
