@@ -150,7 +150,7 @@ namespace CyvaRia {
 		
 
 		public static void Warning (Exception xcp) {
-			Warning (Exc2Str (xcp));
+			Warning (Escape (Exc2Str (xcp)));
 		}
 		
 
@@ -166,7 +166,7 @@ namespace CyvaRia {
 		}
 		
 		public static void Error (Exception xcp) {
-			Error (Exc2Str (xcp));
+			Error (Escape (Exc2Str (xcp)));
 		}
 		
 		public static void Error (string text, params object[] msgPrms) {
@@ -182,7 +182,7 @@ namespace CyvaRia {
 		
 		
 		public static void Debug (Exception xcp) {
-			Debug(xcp.ToString());
+			Debug(Escape (xcp.ToString()));
 		}
 
 		
@@ -204,7 +204,7 @@ namespace CyvaRia {
 
 
 		public static void Log (Exception xcp) {
-			Log ("", xcp.ToString());
+			Log ("", Escape (xcp.ToString()));
 		}
 
 		/// <summary>
@@ -254,6 +254,13 @@ namespace CyvaRia {
 				msg += Environment.NewLine + xcp.Message;
 			}
 			return msg;
+		}
+
+		/// <summary>
+		/// An exception's text is passed on as the format string, so its braces are doubled.
+		/// </summary>
+		private static string Escape (string text) {
+			return text.Replace ("{", "{{").Replace ("}", "}}");
 		}
 	}
 }

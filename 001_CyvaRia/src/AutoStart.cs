@@ -20,7 +20,7 @@ namespace CyvaRia
         {
             get
             {
-                RegistryKey key = Registry.CurrentUser.OpenSubKey(RegKey);
+                using RegistryKey key = Registry.CurrentUser.OpenSubKey(RegKey);
                 
                 if (key == null)
                     return false;
@@ -36,7 +36,7 @@ namespace CyvaRia
             {
                 if (value == true)
                 {
-                    RegistryKey key = Registry.CurrentUser.CreateSubKey(RegKey);
+                    using RegistryKey key = Registry.CurrentUser.CreateSubKey(RegKey);
                     if (key == null)
                         throw new Exception("Can not create registry entry");
 
@@ -44,7 +44,7 @@ namespace CyvaRia
                 }
                 else
                 {
-                    RegistryKey key = Registry.CurrentUser.OpenSubKey(RegKey, true);
+                    using RegistryKey key = Registry.CurrentUser.OpenSubKey(RegKey, true);
 
                     if (key != null)
                         key.DeleteValue(Misc.ExeName, false);

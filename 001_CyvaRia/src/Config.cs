@@ -148,12 +148,15 @@ namespace CyvaRia {
         // Load file using builtin if not exist
         public bool LoadDefault(string defaultFile) {
             // The current content is discarded even when defaultFile turns out to be missing,
-            // leaving an empty document.
+            // leaving an empty root.
             if (isLoaded) {
                 document.RemoveAll();
             }
 
             if (!File.Exists(defaultFile)) {
+                if (document.DocumentElement == null) {
+                    document.AppendChild(document.CreateElement(rootElement));
+                }
                 isLoaded = false;
                 return false;
             }

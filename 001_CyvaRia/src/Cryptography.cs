@@ -221,15 +221,18 @@ namespace CyvaRia
             if (string.IsNullOrEmpty(input))
                 return "";
 
-            // Decryption Setup
-            MemoryStream msDecrypt = new MemoryStream(Convert.FromBase64String(input));
+            // Decryption Setup (trailing "=" trimmed by TrimTrailingEq are put back first)
+            MemoryStream msDecrypt = new MemoryStream(Convert.FromBase64String(input.PadRight(input.Length + (4 - input.Length % 4) % 4, '=')));
             CryptoStream csDecrypt = new CryptoStream(msDecrypt,
             new System.Security.Cryptography.AesCryptoServiceProvider().CreateDecryptor(localKey, localIv), CryptoStreamMode.Read);
 
 
-            // Perform Decryption
-            byte[] outputBytes = new byte[msDecrypt.Length]; // unknown size!
-            csDecrypt.Read(outputBytes, 0, outputBytes.Length);
+            // Perform Decryption: the plain text is no longer than the cipher text
+            byte[] outputBytes = new byte[msDecrypt.Length];
+            int total = 0;
+            int count;
+            while ((count = csDecrypt.Read(outputBytes, total, outputBytes.Length - total)) > 0)
+                total += count;
 
             // close the decryption object
             csDecrypt.Close();
@@ -237,12 +240,7 @@ namespace CyvaRia
             // close the memstream
             msDecrypt.Close();
 
-            string output = Encoding.UTF8.GetString(outputBytes);
-            int firstNull = output.IndexOf('\0');
-            if (firstNull >= 0)
-                output = output.Substring(0, firstNull);
-
-            return output;
+            return Encoding.UTF8.GetString(outputBytes, 0, total);
         }
 
         /// <summary>
@@ -354,20 +352,33 @@ namespace CyvaRia
             FileStream outStream = new FileStream(path, FileMode.Create, FileAccess.Write);
 
             byte[] bytes = new byte[bufferSize];
-            int count = cs.Read(bytes, 0, bufferSize);
             int total = 0;
 
-            while (count > 0)
+            try
             {
-                outStream.Write(bytes, 0, count);
-                total += count;
-                count = cs.Read(bytes, 0, bufferSize);
-            }
+                int count = cs.Read(bytes, 0, bufferSize);
 
-            outStream.Flush();
-            outStream.Close();
-            cs.Close();
-            inStream.Close();
+                while (count > 0)
+                {
+                    outStream.Write(bytes, 0, count);
+                    total += count;
+                    count = cs.Read(bytes, 0, bufferSize);
+                }
+
+                outStream.Flush();
+                outStream.Close();
+                cs.Close();
+                inStream.Close();
+            }
+            catch
+            {
+                // A wrong key or a file that isn't encrypted: the file is put back as it was
+                outStream.Close();
+                inStream.Close();
+                File.Delete(path);
+                File.Move(temp, path);
+                throw;
+            }
 
             File.Delete(temp);
 

@@ -21,17 +21,18 @@ namespace CyvaRia {
 
         // Load assembly
         static object BuildObjectFromDll(string className, string version, string args = null) {
-            // Once DllPath is set, every later call reuses it whatever version is passed, so one
-            // process loads one engine build.
-            if (string.IsNullOrEmpty(DllPath)) {
+            // A DllPath that is set is used whatever version is passed; otherwise each call picks
+            // the engine build of its version.
+            string dllPath = DllPath;
+            if (string.IsNullOrEmpty(dllPath)) {
                 // Path layout is <exe dir>\v<version>\amd64 or x86\System.Data.SqlServerCe.dll,
-                // chosen by the OS bitness rather than the process bitness.
-                DllPath = Path.Combine(Misc.ExeDirectory, "v" + version, System.Environment.Is64BitOperatingSystem ? "amd64" : "x86", "System.Data.SqlServerCe.dll");
+                // chosen by the process bitness, which the engine must match.
+                dllPath = Path.Combine(Misc.ExeDirectory, "v" + version, System.Environment.Is64BitProcess ? "amd64" : "x86", "System.Data.SqlServerCe.dll");
             }
 
             // The engine is bound late by reflection so that the assembly matching the file format
             // can be picked at run time instead of being referenced at build time.
-            Assembly asDll = Assembly.LoadFile(DllPath);
+            Assembly asDll = Assembly.LoadFile(dllPath);
             Type tpDll = asDll.GetType($"System.Data.SqlServerCe.{className}");
             // When args is given it is handed to the constructor, here as the connection string of
             // SqlCeEngine.
@@ -41,11 +42,12 @@ namespace CyvaRia {
         
         // Load enum of value from versioned dll
         static object LoadRepairOptionsFromDll(string version, int index = 2) {
-            if (string.IsNullOrEmpty(DllPath)) {
-                DllPath = Path.Combine(Misc.ExeDirectory, "v" + version, System.Environment.Is64BitOperatingSystem ? "amd64" : "x86", "System.Data.SqlServerCe.dll");
+            string dllPath = DllPath;
+            if (string.IsNullOrEmpty(dllPath)) {
+                dllPath = Path.Combine(Misc.ExeDirectory, "v" + version, System.Environment.Is64BitProcess ? "amd64" : "x86", "System.Data.SqlServerCe.dll");
             }
 
-            Assembly asDll = Assembly.LoadFile(DllPath);
+            Assembly asDll = Assembly.LoadFile(dllPath);
             // The enum has to come from the same loaded assembly as the engine, or the Repair call
             // cannot bind to it.
             Type tpDll = asDll.GetType("System.Data.SqlServerCe.RepairOption");
@@ -111,9 +113,9 @@ namespace CyvaRia {
             try {
                 // ver selects which engine build creates the file; no file exists yet to read a
                 // version from.
-                dynamic engine = BuildObjectFromDll("SqlCeEngine", ver, connStr);
-                engine.CreateDatabase();
-                engine.Dispose();
+                using (dynamic engine = BuildObjectFromDll("SqlCeEngine", ver, connStr)) {
+                    engine.CreateDatabase();
+                }
             } catch(Exception ex) {
                 Alerts.Error(ex);
                 return false;
@@ -127,9 +129,9 @@ namespace CyvaRia {
             try {
                 // Verify reports failure through both false and any exception, and both give false
                 // here.
-                dynamic engine = BuildObjectFromDll("SqlCeEngine", GetVersion(SqlSCeConnParam.SdfPath(connStr)), connStr);
-                result = engine.Verify();
-                engine.Dispose();
+                using (dynamic engine = BuildObjectFromDll("SqlCeEngine", GetVersion(SqlSCeConnParam.SdfPath(connStr)), connStr)) {
+                    result = engine.Verify();
+                }
             } catch(Exception ex){
                 Alerts.Error(ex);
                 return false;
@@ -140,10 +142,10 @@ namespace CyvaRia {
         //Compact SQL Server CE database
         public static bool CompactDB(string connStr, string resultConnStr = null) {
             try {
-                dynamic engine = BuildObjectFromDll("SqlCeEngine", GetVersion(SqlSCeConnParam.SdfPath(connStr)), connStr);
-                // A null result string compacts in place.
-                engine.Compact(resultConnStr);
-                engine.Dispose();
+                using (dynamic engine = BuildObjectFromDll("SqlCeEngine", GetVersion(SqlSCeConnParam.SdfPath(connStr)), connStr)) {
+                    // A null result string compacts in place.
+                    engine.Compact(resultConnStr);
+                }
             } catch(Exception ex) {
                 Alerts.Error(ex);
                 return false;
@@ -156,14 +158,14 @@ namespace CyvaRia {
             try {
                 // ver names the target engine to upgrade to, not the current file version, which
                 // would be lower.
-                dynamic engine = BuildObjectFromDll("SqlCeEngine", ver, connStr);
-                if(resultConnStr!= null) {
-                    engine.Upgrade(resultConnStr);
+                using (dynamic engine = BuildObjectFromDll("SqlCeEngine", ver, connStr)) {
+                    if(resultConnStr!= null) {
+                        engine.Upgrade(resultConnStr);
+                    }
+                    else {
+                        engine.Upgrade();
+                    }
                 }
-                else {
-                    engine.Upgrade();
-                }
-                engine.Dispose();
             } catch(Exception ex) {
                 Alerts.Error(ex);
                 return false;
@@ -175,12 +177,12 @@ namespace CyvaRia {
         public static bool RepairDB(string connStr, string resultConnStr = null) {
             try {
                 string ver = GetVersion(SqlSCeConnParam.SdfPath(connStr));
-                dynamic engine = BuildObjectFromDll("SqlCeEngine", ver, connStr);
-                // Position 2 of the RepairOption values is passed; see LoadRepairOptionsFromDll
-                // for why this is by position.
-                dynamic option = LoadRepairOptionsFromDll(ver, 2);
-                engine.Repair(resultConnStr, option);
-                engine.Dispose();
+                using (dynamic engine = BuildObjectFromDll("SqlCeEngine", ver, connStr)) {
+                    // Position 2 of the RepairOption values is passed; see LoadRepairOptionsFromDll
+                    // for why this is by position.
+                    dynamic option = LoadRepairOptionsFromDll(ver, 2);
+                    engine.Repair(resultConnStr, option);
+                }
             } catch(Exception ex) {
                 Alerts.Error(ex);
                 return false;

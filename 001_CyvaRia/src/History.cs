@@ -258,7 +258,7 @@ namespace CyvaRia
 			{
 				if (!File.Exists(fpath)) return null;
                 var s = new XmlSerializer(t);
-                var fs = new FileStream(fpath, FileMode.Open);
+                using var fs = new FileStream(fpath, FileMode.Open);
 
 				rs = s.Deserialize(fs);
 
@@ -298,7 +298,7 @@ namespace CyvaRia
 					Directory.CreateDirectory(dinfo.FullName);
 				
                 var s = new XmlSerializer(GetType());
-                TextWriter w = new StreamWriter(fpath);
+                using TextWriter w = new StreamWriter(fpath);
 
                 s.Serialize(w, this);
                 w.Close();

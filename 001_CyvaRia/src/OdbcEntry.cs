@@ -79,7 +79,7 @@ namespace CyvaRia
 			{
 				var usrKey = Registry.CurrentUser;
 				// CreateSubKey opens an existing entry too, so adding again overwrites its values.
-				var sKey = usrKey.CreateSubKey (odbcRegKey + dsn);
+				using var sKey = usrKey.CreateSubKey (odbcRegKey + dsn);
 				sKey.SetValue("Driver", type);
 				sKey.SetValue("Description", "");
 				sKey.SetValue("Database", database);

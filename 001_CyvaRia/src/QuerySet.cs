@@ -69,9 +69,9 @@ public class Query
 
         StringBuilder sbQuery = new();
         sbQuery.AppendFormat(query, strSubst.ToArray());
-        if (!string.IsNullOrEmpty(filter) && !query.StartsWith("insert "))
+        if (!string.IsNullOrEmpty(filter) && !query.StartsWith("insert ", StringComparison.OrdinalIgnoreCase))
         {
-            if (sbQuery.ToString().IndexOf(" where ") > 0)
+            if (Regex.IsMatch(sbQuery.ToString(), @"\swhere\s", RegexOptions.IgnoreCase))
             {
                 sbQuery.Append(" and ");
             }
@@ -109,9 +109,9 @@ public class Query
 
         StringBuilder sbQuery = new();
         sbQuery.AppendFormat(query, strSubst.ToArray());
-        if (filter != null && filter.Count > 0 && !query.StartsWith("insert "))
+        if (filter != null && filter.Count > 0 && !query.StartsWith("insert ", StringComparison.OrdinalIgnoreCase))
         {
-            if (sbQuery.ToString().IndexOf(" where ") > 0)
+            if (Regex.IsMatch(sbQuery.ToString(), @"\swhere\s", RegexOptions.IgnoreCase))
             {
                 sbQuery.Append(" and ");
             }

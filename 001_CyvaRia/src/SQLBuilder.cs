@@ -55,7 +55,7 @@ public class SqlBuilder
     public static SqlBuilder LoadBinary(string path)
     {
         IFormatter formatter = new BinaryFormatter { Binder = new QuerySetBinder() };
-        Stream stream = new FileStream(
+        using Stream stream = new FileStream(
                   path, FileMode.Open, FileAccess.Read, FileShare.Read);
         SqlBuilder sql = (SqlBuilder)formatter.Deserialize(stream);
         stream.Close();

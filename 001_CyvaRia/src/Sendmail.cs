@@ -68,13 +68,17 @@ namespace CyvaRia {
 		public bool Send (string to, string subject, string body, string[] attachPathList)
 		{
 			try {
-				MailMessage sndMsg = new MailMessage (from, to, subject, body);
-				if (attachPathList != null) {
-					foreach (string path in attachPathList) {
-						sndMsg.Attachments.Add (new Attachment (path));
+				// Disposing the attachments closes their files; Mono's MailMessage.Dispose leaves
+				// them open.
+				using (MailMessage sndMsg = new MailMessage (from, to, subject, body))
+				using (sndMsg.Attachments) {
+					if (attachPathList != null) {
+						foreach (string path in attachPathList) {
+							sndMsg.Attachments.Add (new Attachment (path));
+						}
 					}
-				}		
-				smtpClient.Send (sndMsg);
+					smtpClient.Send (sndMsg);
+				}
 			} catch (System.Exception e) {
 				LastSendError = e.Message;
 				if (e.InnerException != null) {

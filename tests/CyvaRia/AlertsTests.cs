@@ -68,6 +68,14 @@ namespace Tests.CyvaRia
         }
 
         [Fact]
+        public void LogsAnExceptionWithBracesAsItIs()
+        {
+            Alerts.LogLevel = Alerts.LogLevels.ERROR;
+            Alerts.Error(new Exception("no value for {name}"));
+            Assert.Contains("\tno value for {name}", Logged());
+        }
+
+        [Fact]
         public void RotatesTheLogPastMaxFileSize()
         {
             Alerts.LogLevel = Alerts.LogLevels.ERROR;

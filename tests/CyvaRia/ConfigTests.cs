@@ -88,6 +88,18 @@ namespace Tests.CyvaRia
         }
 
         [Fact]
+        public void LoadDefaultOfAMissingFileLeavesAnEmptyConfig()
+        {
+            string path = Path.Combine(dir, "app.ini");
+            new Config(path) { AutoSave = true }["k"] = "v";
+            var conf = new Config(path, false);
+            Assert.False(conf.LoadDefault(Path.Combine(dir, "missing.ini")));
+            Assert.Empty(conf.BuildHash());
+            conf["k"] = "new";
+            Assert.Equal("new", conf["k"]);
+        }
+
+        [Fact]
         public void Config2FallsBackBetweenUserAndSystemFiles()
         {
             string upath = Path.Combine(dir, "user.ini");

@@ -44,6 +44,24 @@ namespace Tests.CyvaRia
         }
 
         [Fact]
+        public void DecryptsTextWithNulAndWithoutTrailingEquals()
+        {
+            var crypto = new Cryptography("secret", "vector");
+            Assert.Equal("a\0b", crypto.Decrypt(crypto.Encrypt("a\0b")));
+            Cryptography.TrimTrailingEq = true;
+            try
+            {
+                string enc = crypto.Encrypt("abc");
+                Assert.DoesNotContain("=", enc);
+                Assert.Equal("abc", crypto.Decrypt(enc));
+            }
+            finally
+            {
+                Cryptography.TrimTrailingEq = false;
+            }
+        }
+
+        [Fact]
         public void HashesStringsFilesAndStreamsWithMd5()
         {
             string path = Path.Combine(dir, "abc.txt");
@@ -74,6 +92,13 @@ namespace Tests.CyvaRia
             var crypto = new Cryptography("pass", "iv");
             Assert.Throws<FileNotFoundException>(() => crypto.EncryptFile(Path.Combine(dir, "none")));
             Assert.Throws<FileNotFoundException>(() => crypto.DecryptFile(Path.Combine(dir, "none")));
+
+            // A file that isn't encrypted is left as it was
+            string plain = Path.Combine(dir, "plain.txt");
+            File.WriteAllText(plain, "not encrypted");
+            Assert.ThrowsAny<Exception>(() => crypto.DecryptFile(plain));
+            Assert.Equal("not encrypted", File.ReadAllText(plain));
+            Assert.Single(Directory.GetFiles(dir));
         }
     }
 }

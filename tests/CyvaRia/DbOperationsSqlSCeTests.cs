@@ -71,6 +71,15 @@ namespace Tests.CyvaRia
             Assert.Equal("", DbOperationsSqlSCe.GetVersion(Path.Combine(dir, "unknown.sdf")));
         }
 
+        // Without DllPath each call loads the engine of its own version beside the program
+        [Fact]
+        public void AFailedLookupDoesNotFixTheEngineForLaterCalls()
+        {
+            DbOperationsSqlSCe.DllPath = null;
+            Assert.False(DbOperationsSqlSCe.VerifyDB(DbOperationsSqlSCe.BuildConnectionString(Path.Combine(dir, "missing"))));
+            Assert.True(DbOperationsSqlSCe.CreateDB(DbOperationsSqlSCe.BuildConnectionString(Path.Combine(dir, "new")), "4.0"));
+        }
+
         [Fact]
         public void ConnectionStringNamesTheSdfFile()
         {

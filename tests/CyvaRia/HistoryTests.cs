@@ -81,6 +81,18 @@ namespace Tests.CyvaRia
         }
 
         [Fact]
+        public void AMalformedFileLoadsEmptyAndIsClosed()
+        {
+            string path = Path.Combine(dir, "bad.xml");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(path, "not a history");
+            Assert.Equal(0, History.Load(path).Size);
+            using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+            }
+        }
+
+        [Fact]
         public void WalkerMovesBetweenNewerAndOlder()
         {
             var h = new History(Path.Combine(dir, "w.xml"), 5);

@@ -80,11 +80,22 @@ namespace Tests.CyvaRia
         }
 
         [Fact]
-        public void TellsWhyAMessageWasNotSent()
+        public void TellsWhyAMessageWasNotSentAndClosesItsAttachment()
         {
             var mail = new Sendmail("sender@localhost", "127.0.0.1", FreePort());
-            Assert.False(mail.Send("receiver@localhost", "Test subject", "Body text"));
-            Assert.Contains("refused", mail.LastSendError, StringComparison.OrdinalIgnoreCase);
+            string attachment = Path.GetTempFileName();
+            try
+            {
+                Assert.False(mail.Send("receiver@localhost", "Test subject", "Body text", attachment));
+                Assert.Contains("refused", mail.LastSendError, StringComparison.OrdinalIgnoreCase);
+                using (new FileStream(attachment, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                }
+            }
+            finally
+            {
+                File.Delete(attachment);
+            }
         }
     }
 }

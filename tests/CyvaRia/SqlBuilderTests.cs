@@ -62,6 +62,10 @@ namespace Tests.CyvaRia
             Assert.Equal("select * from t where id = 1 and a > 2", new Query("select * from t where id = {id}").ToString(subst, "a > 2"));
             Assert.Equal("select * from t where a > 2", new Query("select * from t").ToString(null, "a > 2"));
             Assert.Equal("insert into t values (1)", new Query("insert into t values ({id})").ToString(subst, "a > 2"));
+            Assert.Equal("SELECT * FROM t WHERE id = 1 and a > 2", new Query("SELECT * FROM t WHERE id = {id}").ToString(subst, "a > 2"));
+            Assert.Equal("INSERT INTO t VALUES (1)", new Query("INSERT INTO t VALUES ({id})").ToString(subst, "a > 2"));
+            Assert.Equal("select * from t\nwhere id = 1 and a='2' ",
+                new Query("select * from t\nwhere id = {id}").ToString(subst, SqlBuilder.BuildHashtable("a", "2")));
         }
 
         [Fact]
