@@ -27,7 +27,7 @@ namespace NorneRel
             {
                 this.LocalVersion = Fvi2V(FileVersionInfo.GetVersionInfo(path));
                 this.LocalDate = File.GetLastWriteTime(path).Date;
-                var wc = new WebClient();
+                using var wc = new WebClient();
                 var response = wc.DownloadString(Settings.Default.CheckUrl + this.AppName);
 
                 var regex = new Regex(Settings.Default.Response);

@@ -119,7 +119,7 @@ namespace NorneRel
 
             foreach (var process in Process.GetProcessesByName(Program.AppVersions.AppName))
             {
-                sb.AppendLine(process.MainModule.FileName);
+                sb.AppendLine(FileName(process));
             }
 
             if (Settings.Default.DependentApps != null)
@@ -128,12 +128,30 @@ namespace NorneRel
                 {
                     foreach (var process in Process.GetProcessesByName(name))
                     {
-                        sb.AppendLine(process.MainModule.FileName);
+                        sb.AppendLine(FileName(process));
                     }
                 }
             }
 
             this.appsToClose.Text = sb.ToString();
+        }
+
+        /// <summary>
+        ///   Gets the file of a running process, or its name when its main module can't be read
+        ///   (a process that runs elevated or with another bitness).
+        /// </summary>
+        /// <param name="process">The running process.</param>
+        /// <returns>The full name of the file, or the name of the process.</returns>
+        private static string FileName(Process process)
+        {
+            try
+            {
+                return process.MainModule.FileName;
+            }
+            catch (Win32Exception)
+            {
+                return process.ProcessName;
+            }
         }
 
         /// <summary>
@@ -193,7 +211,7 @@ namespace NorneRel
 
                         fileStrm.Write(buffer, 0, bytesRead);
                         totalRead += bytesRead;
-                        this.downloadBackgroundWorker.ReportProgress((int)(100.0 * totalRead / contentLength));
+                        this.downloadBackgroundWorker.ReportProgress(contentLength > 0 ? (int)(100.0 * totalRead / contentLength) : 0);
                     }
                 }
             }
