@@ -1,6 +1,7 @@
 namespace PhotoSelector
 {
     using System;
+    using System.Globalization;
     using System.Text.RegularExpressions;
 
     /// <summary>
@@ -27,7 +28,7 @@ namespace PhotoSelector
         {
             dms = new DMS();
             // Any single non-digit separates the three numbers. The seconds part may use a comma
-            // or a dot.
+            // or a dot, whatever the culture.
             var r = new Regex(@"\s*(\d+)\D(\d+)\D([\d,.]+)");
             Match m = r.Match(str);
             if (!m.Success)
@@ -38,7 +39,7 @@ namespace PhotoSelector
             int e;
             double f;
             if (!int.TryParse(m.Groups[1].Value, out d) || !int.TryParse(m.Groups[2].Value, out e) ||
-                !double.TryParse(m.Groups[3].Value, out f))
+                !double.TryParse(m.Groups[3].Value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out f))
             {
                 return false;
             }
@@ -55,7 +56,8 @@ namespace PhotoSelector
 
         public override string ToString()
         {
-            return string.Format("{0} {1} {2:0.00}", D, M, S);
+            // ExifTool reads the seconds only with a dot
+            return string.Format(CultureInfo.InvariantCulture, "{0} {1} {2:0.00}", D, M, S);
         }
 
     }

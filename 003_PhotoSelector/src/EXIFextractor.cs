@@ -335,7 +335,7 @@ namespace PhotoSelector
                     }
                     break;
                 case ExifDataTypes.Undefined:
-                    if (crtTag.Format == "MakerNotes")
+                    if (crtTag.Format == "MakerNote")
                     {
 
                         if (p.Len >= 12)
@@ -761,11 +761,11 @@ namespace PhotoSelector
             }
             if (isLittleIndian)
             {
-                // Shifting arr[3] by 24 can give a negative int when its top bit is set, and
-                // Convert.ToUInt32 throws on that.
-                return Convert.ToUInt32((arr[3] << 24) | (arr[2] << 16) | (arr[1] << 8) | arr[0]);
+                // Shifting arr[3] by 24 can give a negative int when its top bit is set; the cast
+                // keeps its bits as the unsigned value.
+                return (UInt32)((arr[3] << 24) | (arr[2] << 16) | (arr[1] << 8) | arr[0]);
             }
-            return Convert.ToUInt32((arr[0] << 24) | (arr[1] << 16) | (arr[2] << 8) | arr[3]);
+            return (UInt32)((arr[0] << 24) | (arr[1] << 16) | (arr[2] << 8) | arr[3]);
         }
 
         private static UInt32 convertToInt16U(byte[] arr, bool isLittleIndian = true)

@@ -99,6 +99,7 @@ namespace PhotoSelector
 				else {
 					File.Delete(tmpFile);
 					Alerts.Error("Can not set exif data");
+					return;
 				}
 			}
 			catch (Exception ex) {

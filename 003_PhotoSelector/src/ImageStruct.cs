@@ -98,8 +98,12 @@ namespace PhotoSelector
 
                         Bmp = image;
                         // The histogram bitmap is decoded again from the same stream, at full
-                        // size, independent of DecodePixelWidth.
-                        if (ShowHistogram) hist = new Bitmap(stream);
+                        // size, independent of DecodePixelWidth, after rewinding it.
+                        if (ShowHistogram)
+                        {
+                            stream.Seek(0, SeekOrigin.Begin);
+                            hist = new Bitmap(stream);
+                        }
                         #endregion
                     }
                     else // 如果需要processHistogram，并且jpg解码器无法正常工作时，使用略快的WIC解码器
@@ -111,11 +115,14 @@ namespace PhotoSelector
                         using (MemoryStream wicstream = new MemoryStream())
                         {
                             // Re-encoding the WIC frame as BMP gives System.Drawing a format it
-                            // can open for the histogram.
+                            // can open for the histogram. The bitmap is copied, because one read
+                            // from a stream needs that stream for as long as it lives.
                             BmpBitmapEncoder enc = new BmpBitmapEncoder();
                             enc.Frames.Add(dec.Frames[0]);
                             enc.Save(wicstream);
-                            hist = new Bitmap(wicstream);
+                            wicstream.Seek(0, SeekOrigin.Begin);
+                            using (Bitmap b = new Bitmap(wicstream))
+                                hist = new Bitmap(b);
                         }
 
                         // Non-24bpp pixel formats are redrawn into a 24bpp RGB copy before the

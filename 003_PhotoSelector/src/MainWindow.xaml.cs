@@ -304,9 +304,9 @@ namespace PhotoSelector
                 dirIni = Misc.ExeDirectory;
             }
 
-            // Waits at most 10 seconds for ExifTool to start. After a timeout Exif is null, the
-            // same as when it failed to construct.
-            if (exifStarterTask != null && !exifStarterTask.IsCompleted && !exifStarterTask.Wait(10000))
+            // Waits at most 10 seconds for ExifTool to start. After a timeout or a failed start Exif
+            // is null, the same as when it failed to construct.
+            if (exifStarterTask != null && (!exifStarterTask.ContinueWith(t => { }).Wait(10000) || exifStarterTask.IsFaulted))
             {
                 Alerts.Debug("Can not start exiftool");
                 Exif = null;
@@ -799,6 +799,11 @@ namespace PhotoSelector
 
         private bool IsOnReadonlyDrive(string path)
         {
+            // A network share (\\server\share) has no drive letter and is no CD.
+            if (path.StartsWith(@"\\"))
+            {
+                return false;
+            }
             var drive = new DriveInfo(path.Substring(0, 1));
             return drive.DriveType == DriveType.CDRom;
         }
@@ -1294,7 +1299,8 @@ namespace PhotoSelector
         private bool ShowMap()
         {
             var coord = new GpsPos();
-            if (!coord.TryExtractFromExifDict(Exif.FetchExifFrom(imgStruct.ImgPath, null, true)))
+            // Without ExifTool (Exif is null) there is no position to show.
+            if (Exif == null || !coord.TryExtractFromExifDict(Exif.FetchExifFrom(imgStruct.ImgPath, null, true)))
             {
                 return false;
             }
@@ -1979,17 +1985,18 @@ namespace PhotoSelector
                 Exif.SetExifInto(ImagePath, "Rating", rating.ToString(), true);
                 exif.ItemsSource = ImageStruct.BuildExifData(ImagePath, tagOpt);
 
-                // add to database
+                // add to database, for the picture rated even when another is shown by then
+                string path = ImagePath;
                 Task.Run(() =>
                 {
-                    if (dbOps.SetRating(ImagePath, rating))
+                    if (dbOps.SetRating(path, rating))
                     {
                         var ch = new ChangeNotificationSender();
-                        ch.Send(ImagePath);
+                        ch.Send(path);
                     }
                     else
                     {
-                        Alerts.Log("Can not set rating for " + ImagePath);
+                        Alerts.Log("Can not set rating for " + path);
                     }
                 });
             }

@@ -24,7 +24,8 @@ namespace PhotoTools
         public PhotoThumbnail(string path)
         {
             Source = path;
-            BitmapFrame frame = BitmapFrame.Create(new System.Uri(path));
+            // The frame reads from a copy in memory, so it holds no handle on the file.
+            BitmapFrame frame = BitmapFrame.Create(new MemoryStream(File.ReadAllBytes(path)));
             // The embedded thumbnail is used when there is one. Otherwise the whole file is
             // decoded at the configured width.
             Thumbnail = frame.Thumbnail;

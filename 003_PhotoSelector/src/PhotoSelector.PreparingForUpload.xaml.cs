@@ -1,6 +1,7 @@
 using CyvaRia;
 using PhotoSelector.Properties;
 using System;
+using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Drawing.Imaging;
 using System.IO;
@@ -20,6 +21,7 @@ namespace PhotoSelector {
     private readonly string targetDir;
     private readonly BackgroundWorker bgw = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
     private int count;
+    private readonly ConcurrentQueue<string> processed = new ConcurrentQueue<string>();
 
     public PreparingForUpload(string dirFolder, string targetDir, bool doResize, int imgSize, bool clearTarget) {
       this.InitializeComponent();
@@ -48,11 +50,10 @@ namespace PhotoSelector {
         if (this.count > 0) {
           if (!Alerts.Ask("Cancelled, keep already processed photos?")) {
             try {
-              // Only files matching the selected extensions are removed, so other files in the
-              // target folder are left in place. The list is materialised with ToArray before any
-              // deletion starts.
-              foreach (var file in this.targetDir.EnumerateFiles(Settings.Default.SelectedExtensions, false).ToArray()) {
-                File.Delete(file);
+              // Only the photos this run put in the target folder are removed, so files that were
+              // there before are left in place.
+              foreach (var file in this.processed) {
+                File.Delete(Path.Combine(this.targetDir, Path.GetFileName(file)));
               }
             } catch (Exception ex) {
               Alerts.Debug(ex);
@@ -98,6 +99,7 @@ namespace PhotoSelector {
               return;
             }
             PhotoOps.PutInTargetDir(this.targetDir, file, longSize);
+            this.processed.Enqueue(file);
             // The count is incremented atomically because several iterations run at once. The
             // progress value reported next is read after the increment and may already include
             // other threads' files.
@@ -118,6 +120,7 @@ namespace PhotoSelector {
               break;
             }
             PhotoOps.PutInTargetDir(this.targetDir, file, longSize);
+            this.processed.Enqueue(file);
             ++this.count;
             this.bgw.ReportProgress(100 * this.count / origFiles.Length);
             if (!MainWindow.IsRegistered && this.count >= unregisteredCount) {

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using PhotoSelector;
 using Xunit;
@@ -78,6 +80,26 @@ namespace Tests.PhotoSelector
             Assert.Equal(new[] { "Rating" }, exif.FetchExifFrom(jpg, new[] { "Rating" }, true).Keys);
             Assert.True(exif.SetExifInto(jpg, "GPSLatitude", "", true));
             Assert.False(new GpsPos().TryExtractFromExifDict(exif.FetchExifFrom(jpg, null, true)));
+        }
+
+        // EditExif reads the seconds ExifTool prints and writes them back, in any culture
+        [Fact]
+        public void DmsSecondsTakeACommaOrADotAndAreWrittenWithADot()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.True(DMS.TryParse("45 7 24.38", out var dms));
+                Assert.Equal(24.38, dms.S, 6);
+                Assert.True(DMS.TryParse("45 7 24,38", out dms));
+                Assert.Equal(24.38, dms.S, 6);
+                Assert.Equal("45 7 24.38", dms.ToString());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
