@@ -30,8 +30,7 @@ namespace CyvaRia {
 			}
 			set {
 				logDir = value;
-				// Reading LogDir here returns the value just stored in logDir.
-				switch (LogDir) {
+				switch (value) {
 				case LogDirectory.USER:
 					logFile = Misc.GetUserPath ("log");
 					break;

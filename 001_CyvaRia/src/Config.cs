@@ -16,9 +16,9 @@ namespace CyvaRia {
         // Instance variables
         XmlDocument document = new XmlDocument();        
         /// <summary>
-        /// 0 is UNCHANGED, so reads return the text as stored until a case is chosen.
+        /// Reads return the text as stored until a case is chosen.
         /// </summary>
-        ReturnCaseEnum returnCase = 0;
+        ReturnCaseEnum returnCase = ReturnCaseEnum.UNCHANGED;
         string path;
         bool isLoaded = false;
         bool autosave = false;

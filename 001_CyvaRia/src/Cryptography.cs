@@ -94,9 +94,9 @@ namespace CyvaRia
         /// <returns>Base64-encoded value</returns>
         public static string CalculateMD5Hash(string input)
         {
-            MD5 mD5 = MD5.Create();
+            MD5 md5 = MD5.Create();
             byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(input);
-            byte[] hash = mD5.ComputeHash(inputBytes);
+            byte[] hash = md5.ComputeHash(inputBytes);
 
             return ToBStr(hash) ;
         }
@@ -125,8 +125,8 @@ namespace CyvaRia
         public static string CalculateMD5Hash(System.IO.Stream stream)
         {
             stream.Seek(0, System.IO.SeekOrigin.Begin);
-            MD5 mD5 = new MD5CryptoServiceProvider();
-            byte[] hash = mD5.ComputeHash(stream);
+            MD5 md5 = new MD5CryptoServiceProvider();
+            byte[] hash = md5.ComputeHash(stream);
 
             return ToBStr(hash);
         }
@@ -183,7 +183,7 @@ namespace CyvaRia
             // close the memstream
             msEncrypt.Close();
 
-            return ToBStr(bytesOut); ;
+            return ToBStr(bytesOut);
         }
 
         /// <summary>
@@ -278,7 +278,6 @@ namespace CyvaRia
             if (!File.Exists(path))
                 throw new FileNotFoundException("File not found", path);
 
-            const int bufferSize = BufferSize;
             string temp = path + "_toenc";
             File.Move(path, temp);
 
@@ -287,15 +286,15 @@ namespace CyvaRia
 
             CryptoStream cs = new CryptoStream(outStream, new System.Security.Cryptography.AesCryptoServiceProvider().CreateEncryptor(localKey, localIv), CryptoStreamMode.Write);
 
-            byte[] bytes = new byte[bufferSize];
-            int count = inStream.Read(bytes, 0, bufferSize);
+            byte[] bytes = new byte[BufferSize];
+            int count = inStream.Read(bytes, 0, BufferSize);
             int total = 0;
 
             while (count > 0)
             {
                 cs.Write(bytes, 0, count);
                 total += count;
-                count = inStream.Read(bytes, 0, bufferSize);
+                count = inStream.Read(bytes, 0, BufferSize);
             }
 
             cs.Flush();
@@ -342,7 +341,6 @@ namespace CyvaRia
             if (!File.Exists(path))
                 throw new FileNotFoundException("File not found", path);
 
-            const int bufferSize = BufferSize;
 
             string temp = path + "_todec";
             File.Move(path, temp);
@@ -351,18 +349,18 @@ namespace CyvaRia
             CryptoStream cs = new CryptoStream(inStream, new System.Security.Cryptography.AesCryptoServiceProvider().CreateDecryptor(localKey, localIv), CryptoStreamMode.Read);
             FileStream outStream = new FileStream(path, FileMode.Create, FileAccess.Write);
 
-            byte[] bytes = new byte[bufferSize];
+            byte[] bytes = new byte[BufferSize];
             int total = 0;
 
             try
             {
-                int count = cs.Read(bytes, 0, bufferSize);
+                int count = cs.Read(bytes, 0, BufferSize);
 
                 while (count > 0)
                 {
                     outStream.Write(bytes, 0, count);
                     total += count;
-                    count = cs.Read(bytes, 0, bufferSize);
+                    count = cs.Read(bytes, 0, BufferSize);
                 }
 
                 outStream.Flush();

@@ -163,7 +163,6 @@ namespace CyvaRia
                 string tableName = row["TABLE_NAME"].ToString();
                 sb.AppendFormat("\n{0}\n", tableName);
 
-                conn = (OleDbConnection)this.connection;
                 DataTable fields = conn.GetOleDbSchemaTable(System.Data.OleDb.OleDbSchemaGuid.Columns, new object[] { null, null, tableName, null });
 
 

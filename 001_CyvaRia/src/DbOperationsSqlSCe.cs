@@ -78,7 +78,6 @@ namespace CyvaRia {
 
             // Build object
             connection = (dynamic)BuildObjectFromDll("SqlCeConnection", Version);
-            // connection is dynamic here, so member errors only show up at run time.
             connection.ConnectionString = connectionString; 
             connection.Open();
             command = connection.CreateCommand();

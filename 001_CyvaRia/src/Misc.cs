@@ -135,12 +135,12 @@ public static class Misc
         {
             FileVersionInfo info = FileVersionInfo.GetVersionInfo(asm.Location);
 
-            System.Version dtAss = AppVersion;
-            DateTime startTime = new(dtAss.Build * TimeSpan.TicksPerDay + dtAss.Revision * 2 * TimeSpan.TicksPerSecond);
+            System.Version version = AppVersion;
+            DateTime startTime = new(version.Build * TimeSpan.TicksPerDay + version.Revision * 2 * TimeSpan.TicksPerSecond);
             DateTime compileTime = startTime.AddYears(1999);
             return string.Format("{0} {1} ({2}) - {3}\n\r{4}",
                   info.ProductName, info.ProductVersion,
-                    dtAss.ToString(), compileTime.ToShortDateString(),
+                    version.ToString(), compileTime.ToShortDateString(),
                     info.LegalCopyright);
         }
     }

@@ -17,7 +17,7 @@ namespace CyvaRia
 		private readonly string database;
 		private readonly string user;
 		private readonly string passwd;
-		private readonly string type;
+		private readonly string driverPath;
 
 		public OdbcEntry (string dsn, string host, string database, string user, string passwd, ServerType type)
 		{
@@ -36,16 +36,16 @@ namespace CyvaRia
 				// myodbc.dll is tried before myodbc3.dll, so the first one present in the system
 				// folder wins.
 				if (File.Exists (sysPath + @"\myodbc.dll")) {
-					this.type = sysPath + @"\myodbc.dll";
+					driverPath = sysPath + @"\myodbc.dll";
 				} else if (File.Exists (sysPath + @"\myodbc3.dll")) {
-					this.type = sysPath + @"\myodbc3.dll";
+					driverPath = sysPath + @"\myodbc3.dll";
 				} else {
 					Alerts.Error ("No suitable ODBC driver found");
 				}
 				break;
 			case ServerType.PostgreSQL:
 				if (File.Exists (sysPath + @"\psqlodbc.dll")) {
-					this.type = sysPath + @"\psqlodbc.dll";
+					driverPath = sysPath + @"\psqlodbc.dll";
 				} else {
 					Alerts.Error ("No suitable ODBC driver found");
 				}
@@ -80,7 +80,7 @@ namespace CyvaRia
 				var usrKey = Registry.CurrentUser;
 				// CreateSubKey opens an existing entry too, so adding again overwrites its values.
 				using var sKey = usrKey.CreateSubKey (odbcRegKey + dsn);
-				sKey.SetValue("Driver", type);
+				sKey.SetValue("Driver", driverPath);
 				sKey.SetValue("Description", "");
 				sKey.SetValue("Database", database);
 				sKey.SetValue("Server", host);

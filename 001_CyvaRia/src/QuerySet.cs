@@ -20,12 +20,10 @@ public class Query
         Regex r = new(@"{([\w\-]+)}", RegexOptions.IgnoreCase);
         for (Match m = r.Match(query); m.Success; m = m.NextMatch())
         {
-            Group g = m.Groups[1];
-            CaptureCollection c = g.Captures;
+            CaptureCollection c = m.Groups[1].Captures;
             for (int i = 0; i < c.Count; i++)
             {
-                Capture capture = c[i];
-                map.Add(capture.Value);
+                map.Add(c[i].Value);
             }
         }
 
@@ -137,9 +135,7 @@ public class QuerySet
 
     public QuerySet(string queryList)
     {
-        string allQueries = queryList;
-
-        string[] rawQueries = allQueries.Split([';']);
+        string[] rawQueries = queryList.Split([';']);
 
         queries = new Query[rawQueries.Length];
         for (int i = 0; i < rawQueries.Length; i++)

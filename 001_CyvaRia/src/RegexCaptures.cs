@@ -111,12 +111,12 @@ namespace CyvaRia
 		/// </summary>
 		public IEnumerator<string> GetEnumerator ()
 		{
-			return (IEnumerator<string>) (captures.GetEnumerator ());
+			return captures.GetEnumerator ();
 		}
 
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator ()
 		{
-			return (System.Collections.IEnumerator) (captures.GetEnumerator ());
+			return captures.GetEnumerator ();
 		}
 
 		public static List<string> Extract (string pattern, string text)

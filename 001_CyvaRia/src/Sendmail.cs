@@ -17,7 +17,7 @@ namespace CyvaRia {
 		}
 
 
-		public Sendmail (string from, string server, int port = 25, bool ssl = false) {
+		public Sendmail (string from, string server, int port = DefaultPort, bool ssl = false) {
 			smtpClient = new SmtpClient ();
 			smtpClient.Host = server;
 			smtpClient.Port = port;
