@@ -35,17 +35,17 @@ namespace PhotoSelector
             {
                 return false;
             }
-            int d;
-            int e;
-            double f;
-            if (!int.TryParse(m.Groups[1].Value, out d) || !int.TryParse(m.Groups[2].Value, out e) ||
-                !double.TryParse(m.Groups[3].Value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out f))
+            int degrees;
+            int minutes;
+            double seconds;
+            if (!int.TryParse(m.Groups[1].Value, out degrees) || !int.TryParse(m.Groups[2].Value, out minutes) ||
+                !double.TryParse(m.Groups[3].Value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
             {
                 return false;
             }
-            dms.D = d;
-            dms.M = e;
-            dms.S = f;
+            dms.D = degrees;
+            dms.M = minutes;
+            dms.S = seconds;
             return true;
         }
 

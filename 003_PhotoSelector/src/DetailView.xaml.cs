@@ -16,16 +16,15 @@ namespace PhotoSelector
 		private readonly bool landscape;
 		private bool fullSize;
 		private static readonly double dpiX=96, dpiY=96;
-		private static readonly int strideCoef;
+		private static readonly int bytesPerPixel;
 		/// <summary>
 		/// Runs once, on first use; later DPI changes are not picked up. Without a main window
 		/// presentation source it keeps 96 dpi.
 		/// </summary>
 		static DetailView()
 		{
-			var pf = PixelFormats.Bgra32;
-			// Bytes per pixel, 32 / 8 = 4, so a 4000 px wide row has a stride of 16000 bytes.
-			strideCoef = pf.BitsPerPixel / 8;
+			// 32 / 8 = 4, so a 4000 px wide row has a stride of 16000 bytes.
+			bytesPerPixel = PixelFormats.Bgra32.BitsPerPixel / 8;
 			PresentationSource source = PresentationSource.FromVisual(Application.Current.MainWindow);
 			if (source?.CompositionTarget != null) {
 				var matrix = source.CompositionTarget.TransformToDevice;
@@ -40,7 +39,7 @@ namespace PhotoSelector
 			photo.Width = src.Bmp.PixelWidth;
 			photo.Height = src.Bmp.PixelHeight;
 			photo.Stretch = Stretch.None;
-			int stride = src.Bmp.PixelWidth * strideCoef;
+			int stride = src.Bmp.PixelWidth * bytesPerPixel;
 			var pixels = new byte[stride * src.Bmp.PixelHeight];
 			src.Bmp.CopyPixels(pixels, stride, 0);
 			// Rebuilt at screen DPI so one image pixel maps to one device pixel with Stretch.None;
@@ -67,7 +66,7 @@ namespace PhotoSelector
 		public DetailView(string path, int orientation)
 		{
 			InitializeComponent();
-			bool IsJpeg = PhotoOps.IsJpg(path);
+			bool isJpeg = PhotoOps.IsJpg(path);
 			var img = PhotoOps.LoadBitmapImage(path);
 			photo.Width = img.PixelWidth;
 			photo.Height = img.PixelHeight;
@@ -77,7 +76,7 @@ namespace PhotoSelector
 			if (Math.Abs(img.DpiX - dpiX) < 0.01 && Math.Abs(img.DpiY - dpiY) < 0.01)
 				photo.Source = img;
 			else {
-				int stride = img.PixelWidth * strideCoef;
+				int stride = img.PixelWidth * bytesPerPixel;
 				var pixels = new byte[stride * img.PixelHeight];
 				img.CopyPixels(pixels, stride, 0);
 				photo.Source = BitmapSource.Create(img.PixelWidth, img.PixelHeight, dpiX, dpiY, PixelFormats.Bgra32, null, pixels, stride);
@@ -85,9 +84,9 @@ namespace PhotoSelector
 			fullSize = true;
 			// For non-JPEG files only a 180 rotation is applied, and they are always treated as
 			// landscape.
-			if (orientation != 0 && (IsJpeg || orientation == 180))
+			if (orientation != 0 && (isJpeg || orientation == 180))
 				photo.LayoutTransform = new RotateTransform(orientation);
-			landscape = orientation == 0 || orientation == 180 || !IsJpeg;
+			landscape = orientation == 0 || orientation == 180 || !isJpeg;
 			Title = $"{Title} - {path}";
 			origCursor = scrollViewer.Cursor;
 			scrollViewer.MouseLeftButtonUp += OnMouseLeftButtonUp;

@@ -209,18 +209,18 @@ namespace PhotoSelector
         /// </summary>
         private static ExifTag GetCrtTag(PropertyItem p)
         {
-            ExifTag t1 = exifTags.Get(p.Id);
-            ExifTag t2 = gpsTags.Get(p.Id);
-            if (t1 != null && t2 != null)
+            ExifTag exifTag = exifTags.Get(p.Id);
+            ExifTag gpsTag = gpsTags.Get(p.Id);
+            if (exifTag != null && gpsTag != null)
             {
                 // both are exist so select the suitable one
-                if (!t2.IsSameType(p.Type))
+                if (!gpsTag.IsSameType(p.Type))
                 {
-                    return t1;
+                    return exifTag;
                 }
-                return t2;
+                return gpsTag;
             }
-            return t1 ?? t2;
+            return exifTag ?? gpsTag;
         }
 
         /// <summary>
@@ -308,11 +308,11 @@ namespace PhotoSelector
                         // The first half of the bytes is the numerator and the second half the
                         // denominator, so only an 8-byte value (one rational) fills the 4-byte
                         // converters.
-                        var v1 = new byte[p.Len / 2];
-                        var v2 = new byte[p.Len / 2];
-                        Array.Copy(p.Value, 0, v1, 0, p.Len / 2);
-                        Array.Copy(p.Value, p.Len / 2, v2, 0, p.Len / 2);
-                        var r = new Rational(convertToInt32U(v1, isSmallIndian), convertToInt32U(v2, isSmallIndian));
+                        var numerator = new byte[p.Len / 2];
+                        var denominator = new byte[p.Len / 2];
+                        Array.Copy(p.Value, 0, numerator, 0, p.Len / 2);
+                        Array.Copy(p.Value, p.Len / 2, denominator, 0, p.Len / 2);
+                        var r = new Rational(convertToInt32U(numerator, isSmallIndian), convertToInt32U(denominator, isSmallIndian));
                         if (crtTag.Format == "Fcalc")
                         {
                             // An APEX aperture value A gives the f-number sqrt(2)^A, e.g. A=4
@@ -325,8 +325,7 @@ namespace PhotoSelector
                         }
                         else if (crtTag.Format == "double")
                         {
-                            double d = r.ToDouble();
-                            str = d.ToString();
+                            str = r.ToDouble().ToString();
                         }
                         else
                         {
@@ -340,60 +339,60 @@ namespace PhotoSelector
 
                         if (p.Len >= 12)
                         {
-                            string h = Encoding.ASCII.GetString(p.Value, 0, 12).Replace('\0', ' ').Trim();
-                            if (!string.IsNullOrEmpty(h))
+                            string header = Encoding.ASCII.GetString(p.Value, 0, 12).Replace('\0', ' ').Trim();
+                            if (!string.IsNullOrEmpty(header))
                             {
 
                                 // If no word is found the header is treated as Canon's, whose
                                 // notes start with no text signature.
-                                List<string> matched = headerExtractor.Match(h);
+                                List<string> matched = headerExtractor.Match(header);
                                 if (matched == null || matched.Count == 0)
                                 {
-                                    h = "CANON";
+                                    header = "CANON";
                                 }
                                 else
                                 {
-                                    h = headerExtractor[0].ToUpper();
+                                    header = headerExtractor[0].ToUpper();
                                 }
-                                MakerNotes b;
-                                if (makerTagMap.ContainsKey(h))
+                                MakerNotes makerNotes;
+                                if (makerTagMap.ContainsKey(header))
                                 {
-                                    b = makerTagMap[h];
+                                    makerNotes = makerTagMap[header];
                                 }
                                 else
                                 {
-                                    string xmlPath = Path.Combine(XmlDir, h + ".xml");
+                                    string xmlPath = Path.Combine(XmlDir, header + ".xml");
                                     if (!File.Exists(xmlPath))
                                     {
                                         // A maker with no XML table leaves its notes undecoded.
                                         break;
                                     }
-                                    b = new MakerNotes(xmlPath);
-                                    makerTagMap[h] = b;
+                                    makerNotes = new MakerNotes(xmlPath);
+                                    makerTagMap[header] = makerNotes;
                                 }
                                 // Each entry is 12 bytes: 2 for the id, 2 for the type, 4 for the
                                 // count, and 4 holding either the value or an offset.
-                                for (int j = b.HeaderLength; j < p.Len; j += 12)
+                                for (int j = makerNotes.HeaderLength; j < p.Len; j += 12)
                                 {
 
                                     try
                                     {
-                                        var p1 = new ExifPropertyItem
+                                        var entry = new ExifPropertyItem
                                         {
-                                            Id = (int)convertToInt16U(new[] { p.Value[j], p.Value[j + 1] }, b.IsSmallIndian),
-                                            Type = (short)convertToInt16U(new[] { p.Value[j + 2], p.Value[j + 3] }, b.IsSmallIndian)
+                                            Id = (int)convertToInt16U(new[] { p.Value[j], p.Value[j + 1] }, makerNotes.IsSmallIndian),
+                                            Type = (short)convertToInt16U(new[] { p.Value[j + 2], p.Value[j + 3] }, makerNotes.IsSmallIndian)
                                         };
                                         // An id and type both zero marks the end of the entries.
-                                        if (p1.Id == 0 && p1.Type == 0)
+                                        if (entry.Id == 0 && entry.Type == 0)
                                         {
                                             break;
                                         }
                                         ExifTag mCrtTag;
-                                        if (!b.Exists(p1.Id))
+                                        if (!makerNotes.Exists(entry.Id))
                                         {
                                             if (Settings.Default.ShowUnknownMakernoteTags)
                                             {
-                                                mCrtTag = new ExifTag {Selection = "0", Name = p1.Id.ToString()};
+                                                mCrtTag = new ExifTag {Selection = "0", Name = entry.Id.ToString()};
                                             }
                                             else
                                             {
@@ -402,7 +401,7 @@ namespace PhotoSelector
                                         }
                                         else
                                         {
-                                            mCrtTag = b.Get(p1.Id);
+                                            mCrtTag = makerNotes.Get(entry.Id);
                                         }
 
                                         if (readOpt == TagReadingOptions.MakerNotesSelection || readOpt == TagReadingOptions.AllSelection)
@@ -412,39 +411,39 @@ namespace PhotoSelector
                                                 continue;
                                             }
                                         }
-                                        int count = convertToInt32(new[] { p.Value[j + 4], p.Value[j + 5], p.Value[j + 6], p.Value[j + 7] }, b.IsSmallIndian);
+                                        int count = convertToInt32(new[] { p.Value[j + 4], p.Value[j + 5], p.Value[j + 6], p.Value[j + 7] }, makerNotes.IsSmallIndian);
                                         // The byte length is the count times the size of the type,
                                         // e.g. 3 shorts give 6 bytes.
-                                        p1.Len = count * ExifTag.ExifDataLength[(ExifDataTypes)p1.Type];
-                                        p1.Value = new byte[p1.Len];
+                                        entry.Len = count * ExifTag.ExifDataLength[(ExifDataTypes)entry.Type];
+                                        entry.Value = new byte[entry.Len];
 
                                         // Values of 4 bytes or fewer are stored inline in the
                                         // entry itself; longer ones are reached through the
                                         // offset.
-                                        if (p1.Len <= 4)
+                                        if (entry.Len <= 4)
                                         {
-                                            for (int t = 0; t < p1.Len; t++)
+                                            for (int t = 0; t < entry.Len; t++)
                                             {
-                                                p1.Value[t] = p.Value[j + 8 + t];
+                                                entry.Value[t] = p.Value[j + 8 + t];
                                             }
                                         }
                                         else
                                         {
-                                            uint offset = convertToInt32U(new[] { p.Value[j + 8], p.Value[j + 9], p.Value[j + 10], p.Value[j + 11] }, b.IsSmallIndian);
+                                            uint offset = convertToInt32U(new[] { p.Value[j + 8], p.Value[j + 9], p.Value[j + 10], p.Value[j + 11] }, makerNotes.IsSmallIndian);
                                             // Entries that point outside the notes are skipped, so
                                             // the copy below stays inside the array.
-                                            if (offset + p1.Len + b.OffsetShift > p.Len)
+                                            if (offset + entry.Len + makerNotes.OffsetShift > p.Len)
                                             {
                                                 continue;
                                             }
 
-                                            for (int k = 0; k < p1.Len; k++)
+                                            for (int k = 0; k < entry.Len; k++)
                                             {
-                                                p1.Value[k] = p.Value[offset + k + b.OffsetShift];
+                                                entry.Value[k] = p.Value[offset + k + makerNotes.OffsetShift];
                                             }
                                         }
 
-                                        string val = DecodeTag(p1, mCrtTag, b.IsSmallIndian);
+                                        string val = DecodeTag(entry, mCrtTag, makerNotes.IsSmallIndian);
                                         if (string.IsNullOrEmpty(val))
                                         {
                                             continue;
@@ -469,8 +468,8 @@ namespace PhotoSelector
                     {
                         if (p.Value != null && p.Value.Length > 0)
                         {
-                            byte k = p.Value[0];
-                            str = crtTag.Exists(k) ? crtTag.Get(k) : Encoding.ASCII.GetString(p.Value).Replace('\0', ' ').Trim();
+                            byte first = p.Value[0];
+                            str = crtTag.Exists(first) ? crtTag.Get(first) : Encoding.ASCII.GetString(p.Value).Replace('\0', ' ').Trim();
                         }
                     }
                     else if (crtTag.Format == "lastbyte")
@@ -479,8 +478,8 @@ namespace PhotoSelector
                         {
                             // Reads the byte at index 4, and only when the value is at least five
                             // bytes long.
-                            byte l = p.Value[4];
-                            str = crtTag.Exists(l) ? crtTag.Get(l) : Encoding.ASCII.GetString(p.Value).Replace('\0', ' ').Trim();
+                            byte last = p.Value[4];
+                            str = crtTag.Exists(last) ? crtTag.Get(last) : Encoding.ASCII.GetString(p.Value).Replace('\0', ' ').Trim();
                         }
                     }
                     else
@@ -489,8 +488,7 @@ namespace PhotoSelector
                     }
                     break;
                 case ExifDataTypes.SignedShort:
-                    int v = convertToInt16(p.Value, isSmallIndian);
-                    str = v.ToString();
+                    str = convertToInt16(p.Value, isSmallIndian).ToString();
                     break;
 
                 case ExifDataTypes.SignedLong:
@@ -499,12 +497,12 @@ namespace PhotoSelector
 
                 case ExifDataTypes.SignedRational:
 
-                    var v3 = new byte[p.Len / 2];
-                    var v4 = new byte[p.Len / 2];
-                    Array.Copy(p.Value, 0, v3, 0, p.Len / 2);
-                    Array.Copy(p.Value, p.Len / 2, v4, 0, p.Len / 2);
+                    var signedNumerator = new byte[p.Len / 2];
+                    var signedDenominator = new byte[p.Len / 2];
+                    Array.Copy(p.Value, 0, signedNumerator, 0, p.Len / 2);
+                    Array.Copy(p.Value, p.Len / 2, signedDenominator, 0, p.Len / 2);
 
-                    var sr = new Rational(convertToInt32(v3, isSmallIndian), convertToInt32(v4, isSmallIndian));
+                    var sr = new Rational(convertToInt32(signedNumerator, isSmallIndian), convertToInt32(signedDenominator, isSmallIndian));
                     if (crtTag.Format == "1calc")
                     {
                         // An APEX shutter value S gives the exposure 1/2^S, e.g. S=7 gives 1/128.
@@ -512,8 +510,7 @@ namespace PhotoSelector
                     }
                     else if (crtTag.Format == "round")
                     {
-                        double dr = Math.Round(sr.ToDouble(), 4);
-                        str = dr.ToString();
+                        str = Math.Round(sr.ToDouble(), 4).ToString();
                     }
                     else if (crtTag.Format == "double")
                     {
@@ -533,33 +530,33 @@ namespace PhotoSelector
             return str;
         }
 
-        public void setTag(string name, string ldata)
+        public void setTag(string name, string data)
         {
             int? id = exifTags.GetIdByName(name) ?? gpsTags.GetIdByName(name);
             if(!id.HasValue)
             {
                 throw new System.Exception("Unknown tag " + name);
             }
-            setTag(id.Value, ldata);
+            setTag(id.Value, data);
         }
 
-        public void setTag(int id, string ldata)
+        public void setTag(int id, string data)
         {
             // ASCII values carry a trailing NUL, so the length counts one extra byte.
-            setTag(id, ldata.Length + 1, (short) ExifDataTypes.AsciiStrings, Encoding.ASCII.GetBytes(ldata + "\0"));
+            setTag(id, data.Length + 1, (short) ExifDataTypes.AsciiStrings, Encoding.ASCII.GetBytes(data + "\0"));
         }
 
-        public void setTag(string name, int len, short type, byte[] ldata)
+        public void setTag(string name, int len, short type, byte[] data)
         {
             int? id = exifTags.GetIdByName(name) ?? gpsTags.GetIdByName(name);
             if(!id.HasValue)
             {
                 throw new System.Exception("Unknown tag " + name);
             }
-            setTag(id.Value, len, type, ldata);
+            setTag(id.Value, len, type, data);
         }
 
-        public void setTag(int id, int len, short type, byte[] ldata)
+        public void setTag(int id, int len, short type, byte[] data)
         {
             // GDI+ cannot create a PropertyItem directly, so an existing one is taken as a
             // template and overwritten. An image with no tags at all cannot be changed.
@@ -571,8 +568,8 @@ namespace PhotoSelector
             pi.Id = id;
             pi.Type = type;
             pi.Len = len;
-            pi.Value = new byte[ldata.Length];
-            ldata.CopyTo(pi.Value, 0);
+            pi.Value = new byte[data.Length];
+            data.CopyTo(pi.Value, 0);
             bmp.SetPropertyItem(pi);
             ExifTag tag = GetCrtTag(pi);
             if(tag != null)

@@ -36,10 +36,10 @@ namespace PhotoSelector
 					gp.TrySetLatRef(d["GPS Latitude Ref"]) &&
 					gp.TrySetLongRef(d["GPS Longitude Ref"]) &&
 					DMS.TryParse(d["GPS Latitude"], out var lat) &&
-					DMS.TryParse(d["GPS Longitude"], out var llong)
+					DMS.TryParse(d["GPS Longitude"], out var lon)
 				) {
 					gp.Lat = lat.ToDouble();
-					gp.Long = llong.ToDouble();
+					gp.Long = lon.ToDouble();
 					gps.Text = gp.ToString();
 				}
 			}
@@ -62,35 +62,34 @@ namespace PhotoSelector
 				Alerts.Error("Must use the following characters: a-z 0-9,.;:()[]'\"@");
 				return;
 			}
-			GpsPos gps;
-			if (!string.IsNullOrEmpty(this.gps.Text)) {
-				if (!GpsPos.TryParse(this.gps.Text, out gps)) {
+			GpsPos position;
+			if (!string.IsNullOrEmpty(gps.Text)) {
+				if (!GpsPos.TryParse(gps.Text, out position)) {
 					Alerts.Error("Accepted formats for GPS position: \"N 45.12344 W 12.746\" and \"45.12344, -12.746\"");
 					return;
 				}
 			}
 			else
-				gps = null;
+				position = null;
 			try {
 				var exif = new Dictionary<string, string>();
 				exif["ImageDescription"] = this.imgDscr.Text;
 				exif["Copyright"] = this.copyright.Text;
-				if (gps == null) {
+				if (position == null) {
 					// With no position entered, all four GPS tags are written as empty strings.
 					exif["GPSLatitude"] = exif["GPSLongitude"] =
 						exif["GPSLongitudeRef"] = exif["GPSLatitudeRef"] = "";
 				}
 				else {
-					exif["GPSLatitude"] = gps.LatDMS.ToString();
-					exif["GPSLongitude"] = gps.LongDMS.ToString();
-					exif["GPSLongitudeRef"] = gps.LongRef;
-					exif["GPSLatitudeRef"] = gps.LatRef;
+					exif["GPSLatitude"] = position.LatDMS.ToString();
+					exif["GPSLongitude"] = position.LongDMS.ToString();
+					exif["GPSLongitudeRef"] = position.LongRef;
+					exif["GPSLatitudeRef"] = position.LatRef;
 				}
 				// Tags are written into a copy so the original stays untouched if writing fails.
 				string tmpFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 				File.Copy(path, tmpFile);
-				bool ok = MainWindow.Exif.SetExifInto(tmpFile, exif, true);
-				if (ok) {
+				if (MainWindow.Exif.SetExifInto(tmpFile, exif, true)) {
 					// The original goes to the recycle bin before the edited copy takes its path,
 					// because File.Move fails when the target exists.
 					FileSystem.DeleteFile(path, UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);

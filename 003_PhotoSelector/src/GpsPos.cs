@@ -12,7 +12,7 @@ namespace PhotoSelector
 		/// between the pair; because comma may also be the decimal mark, "12,5 3,2" parses as two
 		/// numbers, while "12,5,3,2" does not match.
 		/// </summary>
-		private static readonly Regex r = new Regex(@"^\s*([a-z]*)\s*([\-\+]?\d+[,\.]?\d*)\s*[\s,;]\s*([a-z]*)\s*([\-\+]?\d+[,\.]?\d*)\s*$", RegexOptions.IgnoreCase);
+		private static readonly Regex pattern = new Regex(@"^\s*([a-z]*)\s*([\-\+]?\d+[,\.]?\d*)\s*[\s,;]\s*([a-z]*)\s*([\-\+]?\d+[,\.]?\d*)\s*$", RegexOptions.IgnoreCase);
 
 		public double Lat { get; set; }
 		public string LatRef { get; set; }
@@ -25,7 +25,7 @@ namespace PhotoSelector
 		public static bool TryParse(string str, out GpsPos gp)
 		{
 			gp = new GpsPos();
-			var m = r.Match(str);
+			var m = pattern.Match(str);
 			if (!m.Success) return false;
 			// The input may use either "." or ","; the other one is swapped for the current
 			// culture's separator so double.TryParse reads both forms.
@@ -166,15 +166,15 @@ namespace PhotoSelector
 			var exif = new byte[24];
 			for (var i = 0; i < exif.Length; i++)
 				exif[i] = 0;
-			var g = DMS.FromDouble(dbl);
+			var dms = DMS.FromDouble(dbl);
 			// Degrees and minutes are cast to a byte, so values above 255 wrap.
-			exif[0] = (byte)g.D;
-			exif[8] = (byte)g.M;
-			var r = new Rational(g.S, 6);
+			exif[0] = (byte)dms.D;
+			exif[8] = (byte)dms.M;
+			var sec = new Rational(dms.S, 6);
 			// BitConverter follows machine byte order, which matches the little-endian read in
 			// TryDecodeExif only on little-endian hosts.
-			Array.Copy(BitConverter.GetBytes(r.N), 0, exif, 16, 4);
-			Array.Copy(BitConverter.GetBytes(r.D), 0, exif, 20, 4);
+			Array.Copy(BitConverter.GetBytes(sec.N), 0, exif, 16, 4);
+			Array.Copy(BitConverter.GetBytes(sec.D), 0, exif, 20, 4);
 			return exif;
 		}
 

@@ -241,7 +241,7 @@ namespace PhotoSelector
             #region Check Args
 
             var args = new CommandLineParser(Environment.CommandLine);
-            bool ss = args.HasFlag("ss");
+            bool startSlideShow = args.HasFlag("ss");
             if (!string.IsNullOrEmpty(args.Argument))
             {
                 string tmpPath = args.Argument;
@@ -281,7 +281,7 @@ namespace PhotoSelector
 
             if (string.IsNullOrEmpty(dirIni))
             {
-                switch ((InitialDirectoryEnum)Properties.Settings.Default.InitialDirectoryType)
+                switch (Properties.Settings.Default.InitialDirectoryType)
                 {
                     case InitialDirectoryEnum.Last:
                         dirIni = FindFirstExistingParentDir(Properties.Settings.Default.LastUsedDirectory);
@@ -333,7 +333,7 @@ namespace PhotoSelector
                      !string.IsNullOrEmpty(Properties.Settings.Default.LastUsedFile) &&
                      images.Items.Contains(Properties.Settings.Default.LastUsedFile))
             {
-                images.SelectedItem = (string)Properties.Settings.Default.LastUsedFile;
+                images.SelectedItem = Properties.Settings.Default.LastUsedFile;
             }
             else
             {
@@ -342,7 +342,7 @@ namespace PhotoSelector
 
             images.ScrollIntoView(images.SelectedItem);
 
-            if (ss)
+            if (startSlideShow)
             {
                 try
                 {
@@ -879,8 +879,7 @@ namespace PhotoSelector
             {
                 dbr.SelectedPath = TargetDir.Text;
             }
-            var res = dbr.ShowDialog();
-            if (res == System.Windows.Forms.DialogResult.OK)
+            if (dbr.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // History entries are stored with a trailing separator. Once MaxHistorySize is
                 // reached, the oldest entry (index 0) is dropped.
@@ -1288,8 +1287,7 @@ namespace PhotoSelector
 
         private static void About()
         {
-            var ab = new AboutBox();
-            ab.ShowDialog();
+            new AboutBox().ShowDialog();
         }
 
         #endregion
@@ -1357,7 +1355,7 @@ namespace PhotoSelector
 
         #endregion
 
-        #region Picture aboutMenuItem
+        #region Help, reference pictures, slideshow
 
         private void aboutMenuItem_Click(object sender, RoutedEventArgs e)
         {
@@ -1592,8 +1590,7 @@ namespace PhotoSelector
             }
 
             var window = new EditCopyTarget { Owner=this };
-            bool? rslt = window.ShowDialog();
-            if (rslt == true)
+            if (window.ShowDialog() == true)
             {
                 TargetDir.Items.Clear();
                 foreach (string dir in Properties.Settings.Default.TargetDirectoryList)
@@ -1866,20 +1863,20 @@ namespace PhotoSelector
             // does not stall this window. Its callbacks are marshalled back with Dispatcher.Invoke
             // because they touch this window's controls.
             // This window's events are reached from here: the new thread may not touch them.
-            var thrd = new Thread(() =>
+            var thread = new Thread(() =>
             {
-                var nwin = new QuickView(directories.SelectedPath);
+                var quickView = new QuickView(directories.SelectedPath);
                 // Shutting down its dispatcher ends Dispatcher.Run below and lets the thread exit.
                 // Closing the main window does the same.
-                nwin.Closed += (sender2, e2) => nwin.Dispatcher.InvokeShutdown();
-                nwin.OnJumpTo += s => Dispatcher.Invoke(new QuickView.JumpTo(p => { ImagePath = p; Activate(); }), s);
-                nwin.OnDetailView += p => Dispatcher.Invoke(new QuickView.DetailView(photo => { OpenDetailView(photo.Rotation, photo.Source); }), p);
-                nwin.Show();
+                quickView.Closed += (sender2, e2) => quickView.Dispatcher.InvokeShutdown();
+                quickView.OnJumpTo += s => Dispatcher.Invoke(new QuickView.JumpTo(p => { ImagePath = p; Activate(); }), s);
+                quickView.OnDetailView += p => Dispatcher.Invoke(new QuickView.DetailView(photo => { OpenDetailView(photo.Rotation, photo.Source); }), p);
+                quickView.Show();
                 Dispatcher.Run();
             });
-            Closing += (sender2, e2) => Dispatcher.FromThread(thrd)?.InvokeShutdown();
-            thrd.SetApartmentState(ApartmentState.STA);
-            thrd.Start();
+            Closing += (sender2, e2) => Dispatcher.FromThread(thread)?.InvokeShutdown();
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
         }
 
         private void cropImage_Click(object sender, RoutedEventArgs e)
@@ -1991,8 +1988,7 @@ namespace PhotoSelector
                 {
                     if (dbOps.SetRating(path, rating))
                     {
-                        var ch = new ChangeNotificationSender();
-                        ch.Send(path);
+                        new ChangeNotificationSender().Send(path);
                     }
                     else
                     {

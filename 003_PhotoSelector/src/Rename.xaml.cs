@@ -53,14 +53,14 @@ namespace PhotoSelector
 
 			// The old extension is appended when the typed one is missing or differs. A typed
 			// ".jpg" for "a.JPG" is kept, since the case is ignored.
-			var ext1 = Path.GetExtension(newName.Text);
-			var ext2 = Path.GetExtension(OldName);
+			var newExt = Path.GetExtension(newName.Text);
+			var oldExt = Path.GetExtension(OldName);
 
 			if (string.IsNullOrEmpty(OldName)) throw new Exception("Filename without extension: " + OldName);
 
 			// Use extension from old path if new path has no or a different extension
-			if (string.IsNullOrEmpty(ext1) || !string.Equals(ext1, ext2, StringComparison.OrdinalIgnoreCase))
-				newName.Text += ext2;
+			if (string.IsNullOrEmpty(newExt) || !string.Equals(newExt, oldExt, StringComparison.OrdinalIgnoreCase))
+				newName.Text += oldExt;
 
 			if (!newName.Text.IsValidFilename())
 			{

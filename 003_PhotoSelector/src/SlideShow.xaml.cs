@@ -41,7 +41,7 @@ namespace PhotoSelector
 		{
 			InitializeComponent();
 			this.dir = dir;
-			files = FileList.IsFileList(dir) ? new FileList(dir, true).Cast<string>().ToList() : ExtensionMethods.EnumerateFiles(dir, Settings.Default.SelectedExtensions).ToList();
+			files = FileList.IsFileList(dir) ? new FileList(dir, true).ToList() : ExtensionMethods.EnumerateFiles(dir, Settings.Default.SelectedExtensions).ToList();
 			if (files.Count == 0)
 				throw new Exception("No images in " + dir);
 			if (file != null)

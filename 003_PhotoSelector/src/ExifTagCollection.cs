@@ -91,7 +91,7 @@ namespace PhotoSelector
 		/// <summary>
 		/// Bytes per single value of each data type, e.g. one rational is 8 bytes.
 		/// </summary>
-		private static readonly Dictionary<ExifDataTypes, int> dataLenght =
+		private static readonly Dictionary<ExifDataTypes, int> dataLength =
 			new Dictionary<ExifDataTypes, int>
 			{
 				{ExifDataTypes.UnsignedByte, 1 },
@@ -125,7 +125,7 @@ namespace PhotoSelector
 				{ExifDataTypes.DoubleFloat, "double"}
 			};
 
-		public static Dictionary<ExifDataTypes, int> ExifDataLength => dataLenght;
+		public static Dictionary<ExifDataTypes, int> ExifDataLength => dataLength;
 
 		public static Dictionary<ExifDataTypes, string> ExifDataTypeMap => dataTypeMap;
 	}
@@ -148,39 +148,35 @@ namespace PhotoSelector
 		private void ReadTags(XDocument doc)
 		{
 			// Descendants also finds tag elements nested at any depth.
-			var tgs = from t in doc.Descendants("tag")
-					  select t;
-			foreach (var tt in tgs)
+			foreach (var tt in doc.Descendants("tag"))
 			{
 				var tag = new ExifTag
 				{
 					Name = tt.Descendants("name").Single().Value,
 					Type = tt.Descendants("type").Single().Value
 				};
-				var vals = from v in tt.Descendants("value")
-						   select v;
-				foreach (var val in vals)
+				foreach (var val in tt.Descendants("value"))
 				{
 					// Value entries without a descr attribute are skipped.
 					if (!val.HasAttributes) continue;
-					var a = val.Attribute("descr");
-					if (a == null) continue;
-					var valand = val.Value.ToLower();
-					var isImp = false;
-					int impval;
+					var descr = val.Attribute("descr");
+					if (descr == null) continue;
+					var text = val.Value.ToLower();
+					var isNumber = false;
+					int number;
 					// Values starting with "0x" are read as hexadecimal, so "0x10" is stored under
 					// key "16"; other text is kept as an upper-cased string key.
-					if (valand.StartsWith("0x"))
+					if (text.StartsWith("0x"))
 					{
-						if (int.TryParse(valand.Remove(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out impval))
-							isImp = true;
+						if (int.TryParse(text.Remove(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out number))
+							isNumber = true;
 					}
-					else if (int.TryParse(valand, out impval))
-						isImp = true;
-					if (isImp)
-						tag.Add(impval, a.Value);
+					else if (int.TryParse(text, out number))
+						isNumber = true;
+					if (isNumber)
+						tag.Add(number, descr.Value);
 					else
-						tag.Add(val.Value, a.Value);
+						tag.Add(val.Value, descr.Value);
 				}
 
 				var formats = (from f in tt.Descendants("format")
@@ -196,19 +192,19 @@ namespace PhotoSelector
 					tag.Selection = selections.Single().Value;
 				// A tag whose id is not a number is dropped after being built; a repeated id
 				// replaces the earlier tag.
-				var idv = tt.Descendants("id").Single().Value.ToLower();
-				var vid = 0;
-				if (idv.StartsWith("0x"))
+				var idText = tt.Descendants("id").Single().Value.ToLower();
+				var id = 0;
+				if (idText.StartsWith("0x"))
 				{
 					// Single throws if name, type or id is missing or repeated, which stops
 					// loading the whole file.
-					if (!int.TryParse(idv.Remove(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out vid)) continue;
+					if (!int.TryParse(idText.Remove(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out id)) continue;
 				}
 				else
 				{
-					if (!int.TryParse(idv, out vid)) continue;
+					if (!int.TryParse(idText, out id)) continue;
 				}
-				tags[vid] = tag;
+				tags[id] = tag;
 			}
 		}
 
