@@ -341,7 +341,6 @@ namespace CyvaRia
             if (!File.Exists(path))
                 throw new FileNotFoundException("File not found", path);
 
-
             string temp = path + "_todec";
             File.Move(path, temp);
 
